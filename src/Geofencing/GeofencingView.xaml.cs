@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace NORBETRA.Configurator.Geofencing
+{
+    /// <summary>
+    /// Interaction logic for GeofencingView.xaml
+    /// </summary>
+    public partial class GeofencingView : UserControl
+    {
+        public GeofencingView()
+        {
+            InitializeComponent();
+        }
+    }
+}
