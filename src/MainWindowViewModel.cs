@@ -16,8 +16,8 @@ using NORBETRA.Configurator.Utils;
 using log4net;
 using Microsoft.Deployment.WindowsInstaller;
 using Newtonsoft.Json;
-using Teltonika.WPF.Base;
-using Teltonika.Wpf.Localization;
+using Jalterex.WPF.Base;
+using Jalterex.Wpf.Localization;
 using UI.Core;
 using UI.Core.Communication.Events.Notification;
 using UI.Core.Device;
@@ -92,23 +92,23 @@ namespace NORBETRA.Configurator
 				});
 			}
 
-			Teltonika.WPF.Base.Extras.OpenFileDialogManager.OnStateChanged += OnStateChanged;
+			Jalterex.WPF.Base.Extras.OpenFileDialogManager.OnStateChanged += OnStateChanged;
 		}
 
 		/// <summary>
 		/// The window is disabled while a file dialog is open. Any other state leaves IsEnabled
 		/// unchanged.
 		/// </summary>
-		private void OnStateChanged(Teltonika.WPF.Base.Extras.DialogState state)
+		private void OnStateChanged(Jalterex.WPF.Base.Extras.DialogState state)
 		{
 			switch (state)
 			{
-				case Teltonika.WPF.Base.Extras.DialogState.Open:
+				case Jalterex.WPF.Base.Extras.DialogState.Open:
 					{
 						IsEnabled = false;
 						break;
 					}
-				case Teltonika.WPF.Base.Extras.DialogState.Closed:
+				case Jalterex.WPF.Base.Extras.DialogState.Closed:
 					{
 						IsEnabled = true;
 						break;
@@ -234,7 +234,7 @@ namespace NORBETRA.Configurator
 			var currentAssembly = Assembly.GetExecutingAssembly();
 			// This resource name must match the embedded file's namespace and folder path, or no
 			// stream is found.
-			const string embeddedFileName = "NORBETRA.Configurator.Driver.TeltonikaCOMDriver.msi";
+			const string embeddedFileName = "NORBETRA.Configurator.Driver.JalterexCOMDriver.msi";
 			var tempFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ExampleVendor", "Driver");
 			var filePath = Path.Combine(tempFolderPath, "ExampleVendorCOMDriver.msi");
 

@@ -1,4 +1,4 @@
-using Teltonika.WPF.Base;
+using Jalterex.WPF.Base;
 
 namespace NORBETRA.Configurator.Bluetooth
 {

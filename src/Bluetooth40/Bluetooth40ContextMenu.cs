@@ -1,6 +1,6 @@
 using System.Collections.ObjectModel;
-using Teltonika.WPF.Base;
-using Teltonika.Wpf.Localization;
+using Jalterex.WPF.Base;
+using Jalterex.Wpf.Localization;
 
 namespace NORBETRA.Configurator.Bluetooth40
 {

@@ -1,5 +1,5 @@
-using Teltonika.WPF.Base;
-using Teltonika.Wpf.Localization;
+using Jalterex.WPF.Base;
+using Jalterex.Wpf.Localization;
 
 namespace NORBETRA.Configurator.Bluetooth40
 {

@@ -16,8 +16,8 @@ using Configuration.Generator;
 using Configuration.Generator.Shared.XmlModels;
 using NORBETRA.Portation;
 using Microsoft.Win32;
-using Teltonika.Functional;
-using Teltonika.Wpf.Localization;
+using Jalterex.Functional;
+using Jalterex.Wpf.Localization;
 using UI.Core;
 using UI.Core.Communication;
 using UI.Core.Communication.Events;
@@ -30,7 +30,7 @@ using UI.Core.Helpers.Enums;
 using UI.Core.Helpers.Extensions;
 using Unity;
 using log4net;
-using Teltonika.WPF.Base;
+using Jalterex.WPF.Base;
 
 namespace NORBETRA.Configurator.Command
 {

@@ -7,8 +7,8 @@ using System.Windows.Data;
 using Configuration.Generator;
 using NORBETRA.Configurator.ConfiguratorWizard.Actions;
 using SerialPortWrapper;
-using Teltonika.Functional;
-using Teltonika.WPF.Base;
+using Jalterex.Functional;
+using Jalterex.WPF.Base;
 using UI.Core.Device;
 
 namespace NORBETRA.Configurator.ConfiguratorWizard

@@ -2,13 +2,13 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using NORBETRA.Configurator.Properties;
-using Teltonika.WPF.Base;
+using Jalterex.WPF.Base;
 using UI.Core;
 using UI.Core.Communication.Events.Notification;
 using UI.Core.Conventions;
 using UI.Core.Device;
 using UI.Core.Factory;
-using Teltonika.Wpf.Localization;
+using Jalterex.Wpf.Localization;
 
 namespace NORBETRA.Configurator.ConnectedDeviceStatus
 {

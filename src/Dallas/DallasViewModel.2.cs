@@ -8,7 +8,7 @@ using Configuration.Generator.Shared.Types;
 using Configuration.Generator.Shared.XmlModels;
 using NORBETRA.Configurator.AssignableSensors.CustomControl;
 using NORBETRA.Configurator.Dallas;
-using Teltonika.Functional;
+using Jalterex.Functional;
 using UI.Core;
 using UI.Core.Conventions;
 using UI.Core.Device;

@@ -1,6 +1,6 @@
 using System.Windows;
 using Configuration.Generator;
-using Teltonika.WPF.Base;
+using Jalterex.WPF.Base;
 using UI.Core;
 
 namespace NORBETRA.Configurator.DeviceInternalStatuses

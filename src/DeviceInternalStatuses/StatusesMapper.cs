@@ -2,8 +2,8 @@ using NORBETRA.Configurator.DeviceInternalStatuses.Sockets.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Teltonika.Functional;
-using Teltonika.Wpf.Localization;
+using Jalterex.Functional;
+using Jalterex.Wpf.Localization;
 using NORBETRA.Configurator.Converters.DeviceStatusConverters;
 using System.Windows.Data;
 

@@ -4,7 +4,7 @@ using System.Data;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using Teltonika.WPF.Base;
+using Jalterex.WPF.Base;
 using UI.Core.EventMessenger;
 using UI.Core.Factory.Controls;
 
@@ -129,7 +129,7 @@ namespace NORBETRA.Configurator.DynamicTable
 			}
 
 			Messenger.Instance.Send(UI.Core.Communication.Events.Notification.MessageNotificationEventArgs
-				.Success(Teltonika.Wpf.Localization.LanguageDictionary.Current.Translate("notification.table_reset_success", uid: "Table Reset successful")));
+				.Success(Jalterex.Wpf.Localization.LanguageDictionary.Current.Translate("notification.table_reset_success", uid: "Table Reset successful")));
 		}
 
 		private Button _loadPreset;

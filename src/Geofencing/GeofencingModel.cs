@@ -1,10 +1,10 @@
 using System.Collections.ObjectModel;
-using Teltonika.MapControl.Shapes;
+using Jalterex.MapControl.Shapes;
 using UI.Core;
 using UI.Core.Factory;
 using UI.Core.Factory.Controls;
 using UI.Core.Interfaces;
-using Teltonika.WPF.Base;
+using Jalterex.WPF.Base;
 
 namespace NORBETRA.Configurator.Geofencing
 {

@@ -1,4 +1,4 @@
-using Teltonika.WPF.Base;
+using Jalterex.WPF.Base;
 using UI.Core;
 using UI.Core.Factory;
 using UI.Core.Factory.Controls;

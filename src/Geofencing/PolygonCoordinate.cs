@@ -2,7 +2,7 @@ using NORBETRA.Configurator;
 using UI.Core.Factory.Controls;
 using UI.Core.Factory.Controls.Models;
 using UI.Core.Interfaces;
-using Teltonika.WPF.Base;
+using Jalterex.WPF.Base;
 
 namespace NORBETRA.Configurator.Geofencing
 {

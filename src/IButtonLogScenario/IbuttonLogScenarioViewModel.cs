@@ -6,7 +6,7 @@ using Configuration.Generator;
 using Configuration.Generator.Shared.XmlModels;
 using NORBETRA.Configurator.Container;
 using log4net;
-using Teltonika.Functional;
+using Jalterex.Functional;
 using UI.Core;
 using UI.Core.Conventions;
 using UI.Core.Device;

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using NORBETRA.Configurator.Branding;
 using NORBETRA.Configurator.Events;
-using Teltonika.WPF.Base;
+using Jalterex.WPF.Base;
 using UI.Core;
 using UI.Core.Device;
 using UI.Core.EventMessenger;

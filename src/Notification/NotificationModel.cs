@@ -1,7 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using DevExpress.Xpf.Map;
-using Teltonika.WPF.Base;
+using Jalterex.WPF.Base;
 using UI.Core.Helpers.Enums;
 
 namespace NORBETRA.Configurator.Notification

@@ -1,5 +1,5 @@
 using System.Collections.ObjectModel;
-using Teltonika.WPF.Base;
+using Jalterex.WPF.Base;
 using UI.Core.Helpers.Enums.FileManagement;
 
 namespace NORBETRA.Configurator.Security

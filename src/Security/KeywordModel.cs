@@ -1,12 +1,12 @@
 using System;
 using System.ComponentModel;
-using Teltonika.WPF.Base;
-using Teltonika.Wpf.Localization;
+using Jalterex.WPF.Base;
+using Jalterex.Wpf.Localization;
 using UI.Core;
 
 namespace NORBETRA.Configurator.Security
 {
-    public partial class KeywordModel : Teltonika.WPF.Base.Model, IDataErrorInfo
+    public partial class KeywordModel : Jalterex.WPF.Base.Model, IDataErrorInfo
     {
         private bool _keywordSupported;
 

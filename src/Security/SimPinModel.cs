@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel;
-using Teltonika.WPF.Base;
+using Jalterex.WPF.Base;
 using UI.Core.Helpers;
 
 namespace NORBETRA.Configurator.Security

@@ -1,5 +1,5 @@
 using System.Globalization;
-using Teltonika.WPF.Base;
+using Jalterex.WPF.Base;
 
 namespace NORBETRA.Configurator.AssignableSensors.CustomControl
 {

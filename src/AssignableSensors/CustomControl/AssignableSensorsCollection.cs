@@ -1,7 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
-using Teltonika.WPF.Base;
+using Jalterex.WPF.Base;
 
 namespace NORBETRA.Configurator.AssignableSensors.CustomControl
 {

@@ -1,5 +1,5 @@
 using System;
-using Teltonika.WPF.Base;
+using Jalterex.WPF.Base;
 
 namespace NORBETRA.Configurator.Bluetooth40.Models {
 	/// <summary>

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
-using Teltonika.WPF.Base;
+using Jalterex.WPF.Base;
 
 namespace NORBETRA.Configurator.Bluetooth40.Models {
 	/// <summary>

@@ -1,5 +1,5 @@
 using Configuration.Generator.Shared.XmlModels;
-using Teltonika.Wpf.Localization;
+using Jalterex.Wpf.Localization;
 using UI.Core.Communication.Responses.AdvancedResponses;
 using UI.Core.Conventions;
 using NORBETRA.Configurator.DeviceInternalStatuses.ResponseMappers.Interfaces;

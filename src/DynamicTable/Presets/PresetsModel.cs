@@ -1,7 +1,7 @@
 using Configuration.Generator.Shared.XmlModels.Presets;
 using System.Collections.Generic;
 using System.Data;
-using Teltonika.WPF.Base;
+using Jalterex.WPF.Base;
 using UI.Core.Helpers.Enums;
 
 namespace NORBETRA.Configurator.DynamicTable.Presets

@@ -8,13 +8,13 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
-using Teltonika.WPF.Base;
+using Jalterex.WPF.Base;
 using UI.Core.Communication.Events.Presets;
 using UI.Core.Communication.Events.Notification;
 using UI.Core.EventMessenger;
 using UI.Core.Factory;
 using UI.Core.Helpers.Enums;
-using Teltonika.Wpf.Localization;
+using Jalterex.Wpf.Localization;
 using Unity;
 
 namespace NORBETRA.Configurator.DynamicTable.Presets

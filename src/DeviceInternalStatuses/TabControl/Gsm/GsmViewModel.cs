@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using NORBETRA.Configurator.DeviceInternalStatuses.Sockets.Model;
-using Teltonika.WPF.Base;
+using Jalterex.WPF.Base;
 using UI.Core;
 using UI.Core.Communication.Events.Notification;
 using UI.Core.Communication.Interfaces;
