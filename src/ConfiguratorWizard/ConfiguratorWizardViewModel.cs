@@ -40,7 +40,6 @@ using DeviceExceptionalFeatures = UI.Core.Communication.DeviceExceptionalFeature
 using System.Windows.Input;
 using System.Windows;
 using System.Security.AccessControl;
-using Jalterex.WPF.Base.IO;
 using Microsoft.Win32;
 using UI.Core.Communication.Responses.AdvancedResponses;
 using UI.Core.Communication.Responses.AdvancedResponses.ResponseObjects;

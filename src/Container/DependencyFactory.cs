@@ -14,6 +14,7 @@ using NORBETRA.Configurator.DeviceInternalStatuses.Beacons;
 using NORBETRA.Configurator.DeviceInternalStatuses.ResponseMappers;
 using NORBETRA.Configurator.DeviceInternalStatuses.ResponseMappers.Interfaces;
 using NORBETRA.Configurator.DynamicTable.Presets;
+using NORBETRA.Configurator.Services;
 using NORBETRA.Configurator.Startup;
 using Unity;
 using Unity.Lifetime;
@@ -80,6 +81,7 @@ namespace NORBETRA.Configurator.Container
             Container.RegisterSingleton<IIoStatusesTypeValidator, IoStatusesTypeValidator>();
 
             Container.RegisterSingleton<IOpenConfiguration, OpenConfiguration>();
+            Container.RegisterSingleton<IDriverService, DriverService>();
 
             Container.RegisterSingleton<IAwaitableCallBackNotification, AwaitableCallBackNotification>();
             Container.RegisterSingleton<IVisibilityDependence, VisibilityDependence>();

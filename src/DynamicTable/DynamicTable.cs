@@ -129,7 +129,7 @@ namespace NORBETRA.Configurator.DynamicTable
 			}
 
 			Messenger.Instance.Send(UI.Core.Communication.Events.Notification.MessageNotificationEventArgs
-				.Success(Jalterex.Wpf.Localization.LanguageDictionary.Current.Translate("notification.table_reset_success", uid: "Table Reset successful")));
+				.Success(Jalterex.Wpf.Localization.LanguageDictionary.Current.Translate("notification.table_reset_success", defaultValue: "Table Reset successful")));
 		}
 
 		private Button _loadPreset;

@@ -1,6 +1,5 @@
 using System;
 using System.Configuration;
-using Vt.DataStructure;
 
 namespace NORBETRA.Configurator.LoadSettings
 {

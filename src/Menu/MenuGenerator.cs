@@ -146,7 +146,7 @@ namespace NORBETRA.Configurator.Menu
                         // Offline always shows the page; online shows it only if firmware/hardware
                         // reports the feature.
                         var bluetooth40MenuItem = new MenuItem(bluetooth40Info.Name, bluetooth40, _currentDevice.ConfigurationType == ConfigurationType.Offline || 
-                        _currentDevice.FwHwFeatures.HasFeature(Vt.DataStructure.Bluetooth40) ? Visibility.Visible : Visibility.Hidden, DependOn.Device);
+                        _currentDevice.FwHwFeatures.HasFeature(HwFeatures.Bluetooth40) ? Visibility.Visible : Visibility.Hidden, DependOn.Device);
                         _visibilityDependence.OnMenuItem(bluetooth40Info, bluetooth40MenuItem);
                         yield return bluetooth40MenuItem;
                     }

@@ -1,5 +1,3 @@
-using Xceed.Wpf.Toolkit;
-
 namespace NORBETRA.Configurator.Security
 {
     public partial class SecurityView

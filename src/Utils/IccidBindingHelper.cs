@@ -112,7 +112,7 @@ namespace NORBETRA.Configurator.Utils
 
             // This processing notice is hidden again by the HideNotificationEventArgs sent on
             // success.
-            Messenger.Instance.Send(MessageNotificationEventArgs.Processing(LanguageDictionary.Current.Translate("messages.iccid_unlocking_in_progress", null, defaultTranslation: "Unlocking...")));
+            Messenger.Instance.Send(MessageNotificationEventArgs.Processing(LanguageDictionary.Current.Translate("messages.iccid_unlocking_in_progress", null, "Unlocking...")));
 
             var unlockResult = await commandExecutor.UnlockIccid(result.Value, cancellationToken);
 

@@ -70,7 +70,7 @@ namespace NORBETRA.Configurator.DeviceInternalStatuses.ResponseMappers
                 Dout dout = new Dout
                 {
                     Id = i,
-                    State = (IsBitSet(bytes[0], i)) ? DoutState.DoutStateOpen : DoutState.DoutStateClosed
+                    State = (IsBitSet(bytes[0], i)) ? DoutState.ON : DoutState.OFF
                 };
 
                 douts.Add(dout);
@@ -105,7 +105,7 @@ namespace NORBETRA.Configurator.DeviceInternalStatuses.ResponseMappers
                 Dout dout = new Dout
                 {
                     Id = i - 1,
-                    State = (state[i] == '1') ? DoutState.DoutStateOpen : DoutState.DoutStateClosed
+                    State = (state[i] == '1') ? DoutState.ON : DoutState.OFF
                 };
 
                 douts.Add(dout);

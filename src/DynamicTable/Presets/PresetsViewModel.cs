@@ -90,7 +90,7 @@ namespace NORBETRA.Configurator.DynamicTable.Presets
 			_presetManager.UpdateTableData(Model.TableData, Model.SelectedPreset.Cells);
 
 			Messenger.Instance.Send(MessageNotificationEventArgs
-				.Success($"{LanguageDictionary.Current.Translate("notification.preset", uid: "Preset")} {Model.SelectedPreset.Name} {LanguageDictionary.Current.Translate("notification.load_successful", uid: "load successful")}"));
+				.Success($"{LanguageDictionary.Current.Translate("notification.preset", defaultValue: "Preset")} {Model.SelectedPreset.Name} {LanguageDictionary.Current.Translate("notification.load_successful", defaultValue: "load successful")}"));
 		}
 
 		private void OnSave()
@@ -106,7 +106,7 @@ namespace NORBETRA.Configurator.DynamicTable.Presets
 
 			if (string.IsNullOrWhiteSpace(Model.NewPresetName))
 			{
-				Messenger.Instance.Send(MessageNotificationEventArgs.Failure(LanguageDictionary.Current.Translate("notification.preset_is_empty", uid: "Preset name can not be empty")));
+				Messenger.Instance.Send(MessageNotificationEventArgs.Failure(LanguageDictionary.Current.Translate("notification.preset_is_empty", defaultValue: "Preset name can not be empty")));
 
 				return;
 			}
@@ -119,7 +119,7 @@ namespace NORBETRA.Configurator.DynamicTable.Presets
 			if (File.Exists(filePath))
 			{
 				Messenger.Instance.Send(MessageNotificationEventArgs
-					.Failure($"{LanguageDictionary.Current.Translate("notification.save_preset_fail", uid: "Unable to save preset")} {Model.NewPresetName},  {LanguageDictionary.Current.Translate("notification.preset_exist", uid: "preset with this name already exists")}"));
+					.Failure($"{LanguageDictionary.Current.Translate("notification.save_preset_fail", defaultValue: "Unable to save preset")} {Model.NewPresetName},  {LanguageDictionary.Current.Translate("notification.preset_exist", defaultValue: "preset with this name already exists")}"));
 
 				return;
 			}
@@ -129,13 +129,13 @@ namespace NORBETRA.Configurator.DynamicTable.Presets
 			if (FileStore.Instance.XmlSerialize(preset, filePath).IsFailure)
 			{
 				Messenger.Instance.Send(MessageNotificationEventArgs
-					.Failure($"{LanguageDictionary.Current.Translate("notification.save_preset_fail", uid: "Unable to save preset")} {Model.NewPresetName}"));
+					.Failure($"{LanguageDictionary.Current.Translate("notification.save_preset_fail", defaultValue: "Unable to save preset")} {Model.NewPresetName}"));
 
 				return;
 			}
 
 			Messenger.Instance.Send(MessageNotificationEventArgs
-				.Success($"{LanguageDictionary.Current.Translate("notification.preset", uid: "Preset")} {Model.NewPresetName} {LanguageDictionary.Current.Translate("notification.succesfully_saved", uid: "successfully saved")}"));
+				.Success($"{LanguageDictionary.Current.Translate("notification.preset", defaultValue: "Preset")} {Model.NewPresetName} {LanguageDictionary.Current.Translate("notification.succesfully_saved", defaultValue: "successfully saved")}"));
 		}
 
 		private void OnCancel()
@@ -175,7 +175,7 @@ namespace NORBETRA.Configurator.DynamicTable.Presets
 
 			File.Delete(filePath);
 
-			Messenger.Instance.Send(MessageNotificationEventArgs.Success($"{LanguageDictionary.Current.Translate("notification.preset", uid: "Preset")} {selectedPreset.Name} {LanguageDictionary.Current.Translate("notification.succesfully_deleted", uid: "successfully deleted")}"));
+			Messenger.Instance.Send(MessageNotificationEventArgs.Success($"{LanguageDictionary.Current.Translate("notification.preset", defaultValue: "Preset")} {selectedPreset.Name} {LanguageDictionary.Current.Translate("notification.succesfully_deleted", defaultValue: "successfully deleted")}"));
 		}
 
 		/// <summary>
@@ -212,7 +212,7 @@ namespace NORBETRA.Configurator.DynamicTable.Presets
 			// the first preset for a table cannot be saved here.
 			if (Model.ListOfMatchingPresets.Count == 0)
 			{
-				Messenger.Instance.Send(MessageNotificationEventArgs.Failure(LanguageDictionary.Current.Translate("notification.no_matching_presets", uid: "There are no matching presets to load")));
+				Messenger.Instance.Send(MessageNotificationEventArgs.Failure(LanguageDictionary.Current.Translate("notification.no_matching_presets", defaultValue: "There are no matching presets to load")));
 
 				return;
 			}

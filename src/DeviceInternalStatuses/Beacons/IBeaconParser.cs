@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace NORBETRA.Configurator.DeviceInternalStatuses.Beacons
+{
+    public interface IBeaconParser
+    {
+        ICollection<Beacon> Parse(byte[] data);
+    }
+}

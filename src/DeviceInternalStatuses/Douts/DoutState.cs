@@ -1,0 +1,8 @@
+namespace NORBETRA.Configurator.DeviceInternalStatuses.Douts
+{
+    public enum DoutState
+    {
+        OFF,
+        ON
+    }
+}

@@ -1,0 +1,9 @@
+namespace NORBETRA.Configurator.DeviceInternalStatuses
+{
+    public enum IoStatusesType
+    {
+        None,
+        Can,
+        Obd
+    }
+}

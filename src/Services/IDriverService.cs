@@ -1,0 +1,12 @@
+using System;
+
+namespace NORBETRA.Configurator.Services
+{
+    public interface IDriverService
+    {
+        bool HasDriverInstalled();
+        bool ShouldCheckDriverVersion();
+        void SaveCurrentVersion();
+        Version GetDriverVersion();
+    }
+}

@@ -1,0 +1,64 @@
+// Stand-in for the Jalterex MVVM commands: a command that runs a delegate.
+using System;
+using System.Globalization;
+using System.Windows.Input;
+
+namespace Jalterex.WPF.Base
+{
+    public class RelayCommand : ICommand
+    {
+        private readonly Action _execute;
+        private readonly Func<bool> _canExecute;
+
+        public RelayCommand(Action execute, Func<bool> canExecute = null)
+        {
+            _execute = execute;
+            _canExecute = canExecute;
+        }
+
+        public event EventHandler CanExecuteChanged;
+
+        public bool CanExecute(object parameter) => _canExecute == null || _canExecute();
+
+        public void Execute(object parameter) => _execute();
+
+        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+    }
+
+    public class RelayCommand<T> : ICommand
+    {
+        private readonly Action<T> _execute;
+        private readonly Func<T, bool> _canExecute;
+
+        public RelayCommand(Action<T> execute, Func<T, bool> canExecute = null)
+        {
+            _execute = execute;
+            _canExecute = canExecute;
+        }
+
+        public event EventHandler CanExecuteChanged;
+
+        public bool CanExecute(object parameter) => _canExecute == null || _canExecute(CommandParameter.To<T>(parameter));
+
+        public void Execute(object parameter) => _execute(CommandParameter.To<T>(parameter));
+
+        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+    }
+
+    internal static class CommandParameter
+    {
+        /// <summary>Turns a command parameter into T; text from XAML (e.g. "1") is converted.</summary>
+        public static T To<T>(object parameter)
+        {
+            if (parameter is T value)
+            {
+                return value;
+            }
+            if (parameter is string text && typeof(IConvertible).IsAssignableFrom(typeof(T)))
+            {
+                return (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture);
+            }
+            return default(T);
+        }
+    }
+}
