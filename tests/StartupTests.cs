@@ -1,27 +1,168 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using log4net;
+using log4net.Appender;
+using log4net.Config;
+using Jalterex.Wpf.Localization;
 using ManyConsole;
 using NORBETRA.Configurator.Branding;
-using NORBETRA.Configurator.Container;
+using NORBETRA.Configurator.DeviceInternalStatuses.Douts;
+using NORBETRA.Configurator.DeviceInternalStatuses.ResponseMappers;
+using NORBETRA.Configurator.LoadSettings;
+using NORBETRA.Configurator.Logging;
+using NORBETRA.Configurator.Startup;
 using NORBETRA.Configurator.Startup.Commands;
-using Unity;
+using SerialPortWrapper;
+using UI.Core.Communication.Events.Notification;
+using UI.Core.Communication.Responses.AdvancedResponses;
+using UI.Core.Conventions;
+using UI.Core.EventMessenger;
 using Xunit;
 
 namespace NORBETRA.Configurator.Tests
 {
     public class StartupTests
     {
+        private static void Dispatch(ApplyBrand brand, params string[] args) =>
+            CommandDispatcher.DispatchCommand(new ConsoleCommand[] { new LoadBrandCommand(brand), new OpenCfgCommand(brand) }, args);
+
         [Fact]
-        public void LoadCommandSetsFoldersAndRejectsUnknownCommand()
+        public void CommandLineLoadAndOpenSetTheBrandPaths()
         {
             var brand = new ApplyBrand();
-            CommandDispatcher.DispatchCommand(new ConsoleCommand[] { new LoadBrandCommand(brand), new OpenCfgCommand(brand) },
-                new[] { "LOAD", "--config=/tmp/cfg", "--localization=/tmp/loc" });
+            Dispatch(brand, "LOAD", "--config=/tmp/cfg", "--localization=/tmp/loc");
             Assert.Equal("/tmp/cfg", brand.ConfigurationsPath);
             Assert.Equal("/tmp/loc", brand.LocalizationsPath);
             Assert.False(brand.LoadedFromAssembly);
 
-            Assert.ThrowsAny<Exception>(() => CommandDispatcher.DispatchCommand(
-                new ConsoleCommand[] { new LoadBrandCommand(brand), new OpenCfgCommand(brand) }, new[] { "nothing" }));
+            Dispatch(brand, "open", "--cfg=/tmp/a.cfg");
+            Assert.Equal("/tmp/a.cfg", brand.ConfigurationFilePath);
+        }
+
+        [Fact]
+        public void CommandLineRejectsUnknownCommandAndMissingRequiredOption()
+        {
+            var brand = new ApplyBrand();
+            Assert.ThrowsAny<Exception>(() => Dispatch(brand, "nothing"));
+            Assert.ThrowsAny<Exception>(() => Dispatch(brand, "load", "--config=/tmp/cfg"));
+            Assert.Null(brand.ConfigurationsPath);
+        }
+
+        [Fact]
+        public void LoadCommandWithValidateDirWritesAReport()
+        {
+            var dir = Directory.CreateTempSubdirectory().FullName;
+            var specs = Directory.CreateDirectory(Path.Combine(dir, "Family", "Specs")).FullName;
+            File.WriteAllText(Path.Combine(specs, "broken.xml"), "<Configuration");
+            var report = Directory.CreateDirectory(Path.Combine(dir, "report")).FullName;
+
+            Dispatch(new ApplyBrand(), "load", "--config=" + dir, "--localization=" + dir, "--validatedir=" + report);
+
+            Assert.NotEmpty(Directory.GetFiles(report));
+        }
+
+        [Fact]
+        public void BrandFamiliesAndPresetsComeFromTheBrandAssembly()
+        {
+            var brand = new ApplyBrand { PresetsSettingsPath = Directory.CreateTempSubdirectory().FullName };
+            brand.SetConfigurationsSettings();
+            Assert.Contains(brand.FamiliesSettings, f => f.FamilyName == "NORBETRA9" && f.Specs.Length > 0);
+
+            var presets = Assembly.Load("Brand").GetManifestResourceNames().Where(x => x.Contains("Presets.")).ToList();
+            brand.ExtractPresets(presets);
+            Assert.Equal(presets.Count, Directory.GetFiles(brand.PresetsSettingsPath).Length);
+        }
+
+        [Fact]
+        public void LocalisationDictionariesAreRegisteredFromTheBrandTexts()
+        {
+            var startUp = new StartUp(new ApplyBrand { PresetsSettingsPath = Directory.CreateTempSubdirectory().FullName });
+            var paths = typeof(StartUp).GetMethod("LocalizationsPaths", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(startUp, null);
+            typeof(StartUp).GetMethod("SetCulture", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(startUp, new[] { paths });
+
+            Assert.Equal("Device name", LanguageDictionary.Current.Translate("status.device_name"));
+            Assert.Equal("fallback", LanguageDictionary.Current.Translate("no.such.key", null, "fallback"));
+        }
+
+        [Fact]
+        public void OpenConfigurationFileSelectsTheMatchingOfflineConfiguration()
+        {
+            TestDevice.Plug(false);
+            var open = new OpenConfiguration(TestDevice.Provider);
+            var dir = Directory.CreateTempSubdirectory().FullName;
+
+            var cfg = Path.Combine(dir, "keyed.cfg");
+            File.WriteAllText(cfg, "HwVersion:NB920;Version:1.0.0;SpecId:2;");
+            open.OpenConfigurationFile(cfg, TestDevice.CurrentDevice);
+            Assert.Equal(ConfigurationType.Offline, TestDevice.CurrentDevice.ConfigurationType);
+            Assert.Equal(2, TestDevice.Provider.ExistingConfigurationVersions.Single(x => x.Identity == CurrentIdentity()).Key.SpecId);
+
+            // ".config" is read as XML, anything else as semicolon-separated pairs.
+            var failures = new List<string>();
+            Messenger.Instance.Subscribe<MessageNotificationEventArgs>(failures, m => failures.Add(m.Message));
+            var xml = Path.Combine(dir, "a.config");
+            File.WriteAllText(xml, "HwVersion:NB920;Version:1.0.0;SpecId:1;");
+            open.OpenConfigurationFile(xml, TestDevice.CurrentDevice);
+            Assert.Single(failures);
+
+            var unknownVersion = Path.Combine(dir, "b.cfg");
+            File.WriteAllText(unknownVersion, "HwVersion:NB920;Version:9.9.9;SpecId:1;");
+            open.OpenConfigurationFile(unknownVersion, TestDevice.CurrentDevice);
+            Assert.Contains("9.9.9", failures.Last());
+            Messenger.Instance.UnSubscribe<MessageNotificationEventArgs>(failures);
+        }
+
+        private static Guid CurrentIdentity() =>
+            TestDevice.Provider.ExistingConfigurationVersions.Single(x => x.Key != null).Identity;
+
+        [Fact]
+        public void LoadTypeDefaultsToReadingTheDevice()
+        {
+            Assert.Equal(LoadType.NotSet, SettingsHelper.GetLoadType("0.0.1", "NONE", 7));
+            SettingsHelper.InitializeLoadSettings("1.0.0", "NB920", 1);
+            Assert.Equal(LoadType.LoadFromDevice, SettingsHelper.GetLoadType("1.0.0", "NB920", 1));
+        }
+
+        [Fact]
+        public void OutputsAreMappedFromKey791OrKey783()
+        {
+            var mapper = new DoutsMapper();
+            var response = new List<ResponseValue>
+            {
+                new ResponseValue(791u, new StatusData(null, new byte[] { 0b0000_0100, 0b0000_0101 })),
+                new ResponseValue(783u, new StatusData("3100")),
+            };
+
+            var dynamicDouts = mapper.Map(response, true);
+            Assert.Equal(new[] { 0, 2 }, dynamicDouts.Select(x => x.Id));
+            Assert.Equal(new[] { DoutState.OFF, DoutState.ON }, dynamicDouts.Select(x => x.State));
+
+            var defaultDouts = mapper.Map(response, false);
+            Assert.Equal(new[] { DoutState.ON, DoutState.OFF, DoutState.OFF }, defaultDouts.Select(x => x.State));
+
+            Assert.Empty(mapper.Map(new List<ResponseValue> { new ResponseValue(783u, new StatusData("3")) }, false));
+        }
+
+        [Fact]
+        public void LogCleanupKeepsTheNewest25Files()
+        {
+            XmlConfigurator.Configure(typeof(LogCleanup).Assembly.GetManifestResourceStream("NORBETRA.Configurator.App.config"));
+            var appender = LogManager.GetRepository().GetAppenders().OfType<FileAppender>().Single(x => x.Name == "LogFileAppender");
+            var logs = new FileInfo(appender.File).Directory;
+            for (var i = 0; i < 30; i++)
+            {
+                var file = Path.Combine(logs.FullName, $"old{i}.log");
+                File.WriteAllText(file, "");
+                File.SetCreationTime(file, DateTime.Now.AddDays(-1 - i));
+            }
+
+            LogCleanup.Perform();
+
+            Assert.Equal(25, logs.GetFiles().Length);
+            Assert.True(File.Exists(appender.File));
         }
     }
 }
