@@ -7,6 +7,8 @@ using UI.Core.Device;
 using UI.Core.Device.Simulation;
 using Unity;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace NORBETRA.Configurator.Tests
 {
     /// <summary>
