@@ -4,15 +4,12 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using DevExpress.Map;
-using NORBETRA.Configurator.CommunicationFramework;
 using NORBETRA.Configurator.Container;
-using NORBETRA.Configurator.Log;
 using UI.Core.Factory.Controls;
 using Configuration.Generator;
 using Configuration.Generator.Shared.XmlModels;
 using Configuration.Generator.Shared.XmlModels.Comparers;
 using DevExpress.Xpf.Map;
-using NORBETRA.Configurator.Resources;
 using log4net;
 using Jalterex.Functional;
 using Jalterex.MapControl.Shapes;
@@ -97,6 +94,7 @@ namespace NORBETRA.Configurator.Geofencing
             // Stored before reading IO items, because GetIoItemsFromIoConfiguration reads
             // _configuration.
             _configuration = configuration;
+            Model.WikiUrl = configuration.WikiUrl;
             SetPoligonsCount(configuration);
 
             // The list stays empty when the configuration has no IO dependency.

@@ -54,7 +54,7 @@ namespace NORBETRA.Configurator.IO
         /// protocol.
         /// </summary>
         private const int DataProtocolId = 113;
-        private readonly IInternalStatus _commandExecutor;
+        private readonly ICommunication _commandExecutor;
         private readonly IConfigurationProvider _configurationProvider;
         private bool _busy;
         private readonly ViewModelLocator _viewModelLocator;

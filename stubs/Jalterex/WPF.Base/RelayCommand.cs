@@ -47,16 +47,16 @@ namespace Jalterex.WPF.Base
 
     internal static class CommandParameter
     {
-        /// <summary>Turns a command parameter into T; text from XAML (e.g. "1") is converted.</summary>
+        /// <summary>Turns a command parameter into T; text from XAML (e.g. "1") or another number type is converted.</summary>
         public static T To<T>(object parameter)
         {
             if (parameter is T value)
             {
                 return value;
             }
-            if (parameter is string text && typeof(IConvertible).IsAssignableFrom(typeof(T)))
+            if (parameter is IConvertible convertible && typeof(IConvertible).IsAssignableFrom(typeof(T)))
             {
-                return (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture);
+                return (T)Convert.ChangeType(convertible, typeof(T), CultureInfo.InvariantCulture);
             }
             return default(T);
         }

@@ -7,11 +7,10 @@ using Jalterex.Functional;
 using SerialPortWrapper;
 using UI.Core.Conventions;
 using UI.Core.Device.Simulation;
-using UI.Core.Interfaces;
 
 namespace UI.Core
 {
-    public partial class CommandExecutor : IInternalStatus
+    public partial class CommandExecutor
     {
         /// <summary>Answer of every command while no session is open on the device.</summary>
         private const string NotConnectedError = "Device is not connected";

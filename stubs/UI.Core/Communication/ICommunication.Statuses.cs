@@ -47,6 +47,8 @@ namespace UI.Core
 
         Task<Result> OnCheckTsmConnection(CancellationToken cancellationToken);
 
+        Task<Result<List<ushort>>> OnGetLvCanProgramNumbers(CancellationToken cancellationToken);
+
         Task<Result> ExecuteLockCommand(TstLock tstLock, AdvancedCommand.CommandId commandId, CancellationToken cancellationToken);
 
         Task<Result<List<ulong>>> GetLoginIds(CancellationToken cancellationToken);

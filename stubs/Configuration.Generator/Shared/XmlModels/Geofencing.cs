@@ -5,6 +5,7 @@ namespace Configuration.Generator.Shared.XmlModels
 {
     public class GeofencingConfiguration : ViewConfigurationBase
     {
+        [XmlAttribute] public string WikiUrl { get; set; }
         public UiControl OutputControl { get; set; }
         public GeozoneCollection GeozoneCollection { get; set; }
     }
