@@ -63,7 +63,7 @@ namespace NORBETRA.Configurator.Bluetooth40 {
 		public override void OnChangedInit() {
 			// The panel is shown only when a device is connected and reports the BleScanEnabled
 			// status feature.
-			Model.BluetoothControlVisible = _currentDevice.Connected && _currentDevice.StatusProtocolFeatures.HasFlag(Conventions.StatusProtocolFeatures.BleScanEnabled);
+			Model.BluetoothControlVisible = _currentDevice.Connected && _currentDevice.StatusProtocolFeatures.HasFlag(UI.Core.Conventions.StatusProtocolFeatures.BleScanEnabled);
 		}
 
 		public Result CreateControls(Bluetooth40Configuration configuration) {
