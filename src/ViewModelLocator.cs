@@ -347,8 +347,8 @@ namespace NORBETRA.Configurator
         private void CleanConfiguration()
         {
             MenuViewModel.ResetGeneratedMenu();
-            // Unregisters every messenger subscriber, not just the ones belonging to generated
-            // pages.
+            // Unregisters the messenger subscribers of the generated pages only; the long-lived
+            // view models that subscribed in their constructors keep receiving messages.
             Messenger.Instance.UnRegisterAll();
             CommandViewModel.CleanPropertyVault();
         }

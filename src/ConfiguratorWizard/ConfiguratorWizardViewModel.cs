@@ -42,7 +42,6 @@ using System.Windows;
 using System.Security.AccessControl;
 using Microsoft.Win32;
 using UI.Core.Communication.Responses.AdvancedResponses;
-using UI.Core.Communication.Responses.AdvancedResponses.ResponseObjects;
 using UI.Core.Communication.Responses.AdvancedResponses.Parsers;
 
 using Configuration.Generator;
@@ -50,11 +49,7 @@ using Configuration.Generator.Exceptions;
 using Configuration.Generator.Shared.XmlModels;
 using Configuration.Generator.Xml;
 using UI.Core.Communication.Responses;
-using UI.Core.Conventions.Security;
-using UI.Core.Framings;
-using UI.Core.Helpers.Decoders;
 using UI.Core.Helpers.Enums;
-using UI.Core.Helpers.LoginLogout.EventArgs;
 using Unity;
 
 namespace NORBETRA.Configurator.ConfiguratorWizard

@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using NORBETRA.Configurator.Helpers;
 using log4net;
 using Jalterex.Functional;
 using Jalterex.Wpf.Localization;
@@ -9,7 +8,6 @@ using UI.Core;
 using UI.Core.Communication.Events.Notification;
 using UI.Core.EventMessenger;
 using UI.Core.Helpers.Enums;
-using UI.Core.Logging;
 
 namespace NORBETRA.Configurator.Utils
 {
