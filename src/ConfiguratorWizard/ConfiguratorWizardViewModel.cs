@@ -138,7 +138,7 @@ namespace NORBETRA.Configurator.ConfiguratorWizard
         {
             try
             {
-                Process.Start(url);
+                Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
             }
             catch (Exception)
             {

@@ -1,0 +1,128 @@
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using Jalterex.Functional;
+using NORBETRA.Configurator.Utils;
+using SerialPortWrapper;
+using UI.Core.Communication.Events.Notification;
+using UI.Core.Device;
+using UI.Core.Device.Simulation;
+using UI.Core.DiscoveringServices.Events;
+using UI.Core.EventMessenger;
+using UI.Core.Helpers.Enums;
+using Xunit;
+
+namespace NORBETRA.Configurator.Tests
+{
+    /// <summary>
+    /// The home wizard. ConfiguratorWizardViewModel can't be built here (its model creates WPF
+    /// collection views) and ConnectedDeviceStatusViewModel enters with ViewModelLocator, so these
+    /// tests cover the ICCID unlock helper the wizard calls and the messenger rule it rests on.
+    /// </summary>
+    public class WizardTests
+    {
+        private const string ActivationCode = "4321";
+
+        /// <summary>A plugged device locked to another SIM, with a session open as the wizard's connect leaves it.</summary>
+        private static async Task<SimulatedDevice> ConnectIccidLockedDevice()
+        {
+            SimulatedDevice device = TestDevice.Plug();
+            device.IccidBindStatus = IccidBindStatus.Locked;
+            device.IccidActivationCode = ActivationCode;
+            TestDevice.CurrentDevice.InitializeOnline(ConnectedDevice.Create(TestDevice.Port, ConnectionType.Com, device.ReadInfo(), null));
+            Assert.True((await TestDevice.Executor.OnConnectAsyncCommand(CancellationToken.None, false)).IsSuccess);
+            return device;
+        }
+
+        /// <summary>Runs AskToUnlock, answering the activation-code prompt as the notification overlay would (null = cancel).</summary>
+        private static async Task<(Result<bool> Result, List<NotificationEventArgs> Notices)> AskToUnlock(string answer)
+        {
+            var overlay = new object();
+            var notices = new List<NotificationEventArgs>();
+            Messenger.Instance.Subscribe<NotificationEventArgs>(overlay, notice =>
+            {
+                notices.Add(notice);
+                if (notice is CallbackNotificationEventArgs prompt && prompt.NotificationType == NotificationType.IccidActivationCodeInput)
+                {
+                    if (answer == null)
+                        prompt.NegativeCallback();
+                    else
+                        prompt.PositiveCallback(answer);
+                }
+            });
+            try
+            {
+                return (await IccidBindingHelper.AskToUnlock(CancellationToken.None), notices);
+            }
+            finally
+            {
+                Messenger.Instance.UnSubscribe<NotificationEventArgs>(overlay);
+            }
+        }
+
+        [Fact]
+        public async Task IccidLockedDeviceRefusesWrongCodeAndUnlocksWithRightOne()
+        {
+            SimulatedDevice device = await ConnectIccidLockedDevice();
+
+            var wrong = await AskToUnlock("1111");
+            Assert.True(wrong.Result.IsFailure);
+            Assert.Equal(IccidBindStatus.Locked, device.IccidBindStatus);
+            Assert.DoesNotContain(wrong.Notices, n => n is HideNotificationEventArgs);
+
+            var right = await AskToUnlock(ActivationCode);
+            Assert.True(right.Result.IsSuccess);
+            Assert.True(right.Result.Value);
+            Assert.Equal(IccidBindStatus.Disabled, device.IccidBindStatus);
+            Assert.Contains(right.Notices, n => n.NotificationType == NotificationType.Processing);
+            Assert.Contains(right.Notices, n => n is HideNotificationEventArgs);
+        }
+
+        [Fact]
+        public async Task IccidUnlockCancelledByUserIsNoFailureAndLeavesDeviceLocked()
+        {
+            SimulatedDevice device = await ConnectIccidLockedDevice();
+
+            var cancelled = await AskToUnlock(null);
+
+            Assert.True(cancelled.Result.IsSuccess);
+            Assert.False(cancelled.Result.Value);
+            Assert.Equal(IccidBindStatus.Locked, device.IccidBindStatus);
+            Assert.DoesNotContain(cancelled.Notices, n => n.NotificationType == NotificationType.Processing);
+        }
+
+        [Fact]
+        public async Task IccidStatusIsReadFromDeviceUntilCancelled()
+        {
+            await ConnectIccidLockedDevice();
+
+            Result<IccidBindStatus> status = await IccidBindingHelper.GetStatus(CancellationToken.None);
+            Assert.True(status.IsSuccess);
+            Assert.Equal(IccidBindStatus.Locked, status.Value);
+
+            Assert.True((await IccidBindingHelper.GetStatus(new CancellationToken(true))).IsFailure);
+        }
+
+        [Fact]
+        public void MenuRebuildDropsOnlyGeneratedPagesSubscriptions()
+        {
+            var messenger = new Messenger();
+            var wizardReceived = 0;
+            var pageReceived = 0;
+            var arrival = new PortChangedEventArgs(TestDevice.Port, ConnectionType.Com, PortState.Arrived);
+
+            // The wizard subscribes once, in its constructor, before the first menu build.
+            messenger.Subscribe<PortChangedEventArgs>(typeof(WizardTests), _ => wizardReceived++);
+
+            messenger.UnRegisterAll();
+            messenger.Subscribe<PortChangedEventArgs>(new object(), _ => pageReceived++);
+            messenger.Send(arrival);
+
+            messenger.UnRegisterAll();
+            messenger.Send(arrival);
+
+            Assert.Equal(2, wizardReceived);
+            Assert.Equal(1, pageReceived);
+        }
+    }
+}
