@@ -254,6 +254,7 @@ namespace NORBETRA.Configurator
                 case DeviceRebootState.Starting:
                     // Tells the reboot screen whether the device has a keyword.
                     RebootViewModel.KeywordIsSet = !string.IsNullOrEmpty(_currentDevice.Keyword);
+                    RebootViewModel.RebootWithoutCommand = false;
                     CurrentViewModel = RebootViewModel;
                     break;
 

@@ -39,6 +39,9 @@ namespace Jalterex.Wpf.Localization
 
         protected static LanguageDictionary Fallback => _fallback;
 
+        /// <summary>The cultures that have a dictionary.</summary>
+        public static IEnumerable<CultureInfo> Cultures => Dictionaries.Keys;
+
         public static void RegisterDictionary(CultureInfo culture, LanguageDictionary dictionary) => Dictionaries[culture] = dictionary;
 
         public static void RegisterFallbackDictionary(LanguageDictionary dictionary) => _fallback = dictionary;

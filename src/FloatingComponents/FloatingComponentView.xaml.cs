@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace NORBETRA.Configurator.FloatingComponents
+{
+    public partial class FloatingComponentView : UserControl
+    {
+        public FloatingComponentView()
+        {
+            InitializeComponent();
+        }
+    }
+}
