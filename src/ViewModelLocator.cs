@@ -180,7 +180,15 @@ namespace NORBETRA.Configurator
         public ViewModel CurrentViewModel
         {
             get => _currentViewModel;
-            set => SetProperty(ref _currentViewModel, value);
+            set
+            {
+                var previous = _currentViewModel;
+                if (!SetProperty(ref _currentViewModel, value)) return;
+                // The page left is cleaned up and the page shown initialized; generated pages are
+                // left to the menu handler above, which runs only their level sensors online.
+                if (!(previous is GeneratedViewModel)) previous?.OnChangeCleanup();
+                if (!(value is GeneratedViewModel)) value?.OnChangedInit();
+            }
         }
 
         public RelayCommand ShowExtensions { get; }

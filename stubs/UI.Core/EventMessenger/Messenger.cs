@@ -7,10 +7,11 @@ using System.Threading;
 namespace UI.Core.EventMessenger
 {
     /// <summary>
-    /// A menu rebuild calls <see cref="UnRegisterAll"/> before it builds the pages. Subscriptions
-    /// made after the first rebuild started belong to the generated pages; UnRegisterAll drops only
-    /// those, so the long-lived view models (wizard, notification overlay, presets, locator) that
-    /// subscribe once in their constructors, before any rebuild, keep receiving messages.
+    /// A menu rebuild calls <see cref="UnRegisterAll"/> before it builds the pages and
+    /// <see cref="UnRegisterUnbinded"/> after. Subscriptions made between the two belong to the
+    /// generated pages; UnRegisterAll drops only those, so the long-lived view models (wizard,
+    /// notification overlay, presets, locator) that subscribe once in their constructors keep
+    /// receiving messages across rebuilds.
     /// </summary>
     public sealed class Messenger
     {
@@ -50,7 +51,7 @@ namespace UI.Core.EventMessenger
                 _subscriptions.RemoveAll(s => Equals(s.Subscriber, subscriber) && s.MessageType == typeof(T));
         }
 
-        /// <summary>Drops the subscriptions of the pages built by the last rebuild; the next pages' subscriptions follow.</summary>
+        /// <summary>Drops the subscriptions of the pages built by the last rebuild and starts a new one.</summary>
         public void UnRegisterAll()
         {
             lock (_subscriptions)
@@ -58,6 +59,13 @@ namespace UI.Core.EventMessenger
                 _subscriptions.RemoveAll(s => s.Page);
                 _rebuilding = true;
             }
+        }
+
+        /// <summary>Ends the rebuild: later subscriptions are not bound to the generated pages.</summary>
+        public void UnRegisterUnbinded()
+        {
+            lock (_subscriptions)
+                _rebuilding = false;
         }
 
         /// <summary>Hands the message to every subscription of its type (or a base type), synchronously.</summary>
