@@ -85,8 +85,7 @@ namespace NORBETRA.Configurator.DeviceInternalStatuses
 
         /// <summary>
         /// Any exception while mapping is logged and returned as a failed result rather than
-        /// thrown. A duplicate translated name within one dictionary-backed group throws on Add and
-        /// fails the whole mapping.
+        /// thrown. A duplicate translated name within one dictionary-backed group keeps its first value.
         /// </summary>
         public Result<Statuses> GetStatuses()
         {
@@ -120,19 +119,19 @@ namespace NORBETRA.Configurator.DeviceInternalStatuses
                     switch (status.Group)
                     {
                         case InternalStatusGroup.DeviceInfo:
-                            statuses.DeviceInfo.Add(nameText, status.Value);
+                            AddIfNotExists(statuses.DeviceInfo, nameText, status.Value);
                             break;
                         case InternalStatusGroup.GnssStatus:
-                            gnssStatusItems.Add(nameText, status.Value);
+                            AddIfNotExists(gnssStatusItems, nameText, status.Value);
                             break;
                         case InternalStatusGroup.SatellitesVisible:
-                            satellitesVisible.Add(nameText, status.Value);
+                            AddIfNotExists(satellitesVisible, nameText, status.Value);
                             break;
                         case InternalStatusGroup.SatellitesInUse:
-                            satellitesInUse.Add(nameText, status.Value);
+                            AddIfNotExists(satellitesInUse, nameText, status.Value);
                             break;
                         case InternalStatusGroup.Location:
-                            locationItems.Add(nameText, status.Value);
+                            AddIfNotExists(locationItems, nameText, status.Value);
                             break;
                         case InternalStatusGroup.GsmStatus:
                             gsmStatusItems.Add(new KeyValuePair<string, object>(nameText, status.Value));
@@ -147,10 +146,10 @@ namespace NORBETRA.Configurator.DeviceInternalStatuses
                             smsCountItems.Add(new KeyValuePair<string, object>(nameText, status.Value));
                             break;
                         case InternalStatusGroup.IoInfo:
-                            statuses.IoInfo.Add(nameText, status.Value);
+                            AddIfNotExists(statuses.IoInfo, nameText, status.Value);
                             break;
                         case InternalStatusGroup.ObdLvcanInfo:
-                            statuses.ExternalIoInfo.Add(nameText, status.Value);
+                            AddIfNotExists(statuses.ExternalIoInfo, nameText, status.Value);
                             break;
                         // Internal and maintenance statuses are read but deliberately not shown.
                         case InternalStatusGroup.Internal:
@@ -187,13 +186,13 @@ namespace NORBETRA.Configurator.DeviceInternalStatuses
                 }
                 statuses.GsmInfo.Add(GenerateGroup("Sockets", socketGroup));
 
-                // IO item and OBD/LVCAN statuses are added untranslated and as strings, both into
-                // IoInfo, so a name repeated across them or with a grouped IoInfo status throws.
+                // IO item statuses go into IoInfo and OBD/LVCAN statuses into ExternalIoInfo, untranslated
+                // and as strings, so a name repeated within one of them throws.
                 foreach (var internalStatus in _ioItemStatuses)
                     statuses.IoInfo.Add(internalStatus.Name, internalStatus.Value.ToString());
 
                 foreach (var internalStatus in _obdLvcanStatuses)
-                    statuses.IoInfo.Add(internalStatus.Name, internalStatus.Value.ToString());
+                    statuses.ExternalIoInfo.Add(internalStatus.Name, internalStatus.Value.ToString());
 
                 return Result.Ok(statuses);
             }
@@ -210,6 +209,19 @@ namespace NORBETRA.Configurator.DeviceInternalStatuses
             {
                 { name, items }
             };
+        }
+
+        /// <summary>
+        /// Keeps the first value for a key and silently ignores later ones.
+        /// </summary>
+        private void AddIfNotExists(Dictionary<string, object> dictionary, string key, object value)
+        {
+            if (dictionary.ContainsKey(key))
+            {
+                return;
+            }
+
+            dictionary.Add(key, value);
         }
 
         private static Dictionary<string, List<KeyValuePair<string, object>>> GenerateGroup(string name, List<KeyValuePair<string, object>> items)

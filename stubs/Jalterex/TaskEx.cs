@@ -7,5 +7,7 @@ namespace UI.Core
     public static class TaskEx
     {
         public static Task Delay(int millisecondsDelay, CancellationToken cancellationToken = default) => Task.Delay(millisecondsDelay, cancellationToken);
+
+        public static Task Delay(System.TimeSpan delay, CancellationToken cancellationToken = default) => Task.Delay(delay, cancellationToken);
     }
 }

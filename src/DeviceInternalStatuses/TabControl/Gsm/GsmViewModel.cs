@@ -6,7 +6,7 @@ using NORBETRA.Configurator.DeviceInternalStatuses.Sockets.Model;
 using Jalterex.WPF.Base;
 using UI.Core;
 using UI.Core.Communication.Events.Notification;
-using UI.Core.Communication.Interfaces;
+using EventMessenger = UI.Core.EventMessenger;
 
 namespace NORBETRA.Configurator.DeviceInternalStatuses.TabControl.Gsm
 {
