@@ -1,5 +1,6 @@
 // Stand-in for the Jalterex MVVM commands: commands that run a cancellable task, with a command that cancels it.
 using System;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -27,7 +28,32 @@ namespace Jalterex.WPF.Base
             CancelCommand = new RelayCommand(() => _cancellationTokenSource?.Cancel(), () => IsRunning);
         }
 
-        public event EventHandler CanExecuteChanged;
+        private EventHandler _canExecuteChanged;
+
+        /// <summary>Raised when the running state changes and, for WPF controls, whenever WPF asks commands again (as after input).</summary>
+        public event EventHandler CanExecuteChanged
+        {
+            add
+            {
+                _canExecuteChanged += value;
+                Requery(value, true);
+            }
+            remove
+            {
+                _canExecuteChanged -= value;
+                Requery(value, false);
+            }
+        }
+
+        // Kept apart so that WPF is touched only when a subscriber comes.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void Requery(EventHandler handler, bool add)
+        {
+            if (add)
+                CommandManager.RequerySuggested += handler;
+            else
+                CommandManager.RequerySuggested -= handler;
+        }
 
         public ICommand CancelCommand { get; }
 
@@ -38,7 +64,7 @@ namespace Jalterex.WPF.Base
             {
                 if (SetProperty(ref _isRunning, value))
                 {
-                    CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+                    _canExecuteChanged?.Invoke(this, EventArgs.Empty);
                     ((RelayCommand)CancelCommand).RaiseCanExecuteChanged();
                 }
             }
@@ -66,7 +92,7 @@ namespace Jalterex.WPF.Base
             }
         }
 
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+        public void RaiseCanExecuteChanged() => _canExecuteChanged?.Invoke(this, EventArgs.Empty);
 
         protected abstract Task Run(object parameter, CancellationToken cancellationToken);
     }
