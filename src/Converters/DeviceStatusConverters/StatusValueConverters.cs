@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Windows.Data;
+using Jalterex.Wpf.Localization;
 using NORBETRA.Configurator.DeviceInternalStatuses;
 
 namespace NORBETRA.Configurator.Converters.DeviceStatusConverters
@@ -151,5 +152,17 @@ namespace NORBETRA.Configurator.Converters.DeviceStatusConverters
     public class StatusesFormatterToMv : StatusValueConverter
     {
         protected override string ConvertValue(object value) => string.Format(CultureInfo.InvariantCulture, "{0} mV", value);
+    }
+
+    /// <summary>A status name key as the user reads it; the key itself when it has no text.</summary>
+    public class StatusNameConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture) =>
+            LanguageDictionary.Current.Translate((string)value, null, (string)value);
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
     }
 }
