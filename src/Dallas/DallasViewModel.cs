@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Configuration.Generator;
 using Configuration.Generator.Shared.XmlModels;
 using NORBETRA.Configurator.AssignableSensors.CustomControl;
-using NORBETRA.Configurator.Conventions;
 using NORBETRA.Configurator.Container;
 using log4net;
 using Jalterex.Functional;
@@ -58,7 +57,7 @@ namespace NORBETRA.Configurator.Dallas
 
             // Either feature source is enough to enable scanning.
             if (!_currentDevice.StatusProtocolFeatures.HasFlag(StatusProtocolFeatures.DallasTemperatureSensors) &&
-                !_currentDevice.FwHwFeatures.HasFeature(FwHwFeatures.DallasTemperatureSensors))
+                !_currentDevice.FwHwFeatures.HasFeature(HwFeatures.DallasTemperatureSensors))
             {
                 return;
             }

@@ -208,9 +208,8 @@ namespace NORBETRA.Configurator.DynamicTable.Presets
 					return;
 			}
 
-			// Applies to Save as well: with no presets yet for this id the dialog is not shown, so
-			// the first preset for a table cannot be saved here.
-			if (Model.ListOfMatchingPresets.Count == 0)
+			// With no presets yet for this id there is nothing to load.
+			if (Model.ViewType == PresetNotification.Load && Model.ListOfMatchingPresets.Count == 0)
 			{
 				Messenger.Instance.Send(MessageNotificationEventArgs.Failure(LanguageDictionary.Current.Translate("notification.no_matching_presets", defaultValue: "There are no matching presets to load")));
 

@@ -39,6 +39,11 @@ namespace Configuration.Generator.Shared.XmlModels
         [XmlAttribute] public int PresetId { get; set; }
         [XmlAttribute] public int Columns { get; set; }
 
+        /// <summary>
+        /// Level-sensor controls: I/O id of the sensor's level.
+        /// </summary>
+        [XmlAttribute] public int IoId { get; set; }
+
         public CollectionConfiguration CollectionConfiguration { get; set; }
 
         [XmlElement("UiControl")]

@@ -71,6 +71,12 @@ namespace UI.Core.Factory.Controls
         public ListControl(UiControl configuration, DynamicPropertyBase property) : base(configuration, property) { }
     }
 
+    /// <summary>A sensor id picked from the sensors the device reports; the parameter holds the id's text.</summary>
+    public class SensorIdControl : ControlBase
+    {
+        public SensorIdControl(UiControl configuration, DynamicPropertyBase property) : base(configuration, property) { }
+    }
+
     public class IntegerUpDownControl : ControlBase
     {
         public IntegerUpDownControl(UiControl configuration, DynamicPropertyBase property) : base(configuration, property) { }
@@ -112,10 +118,20 @@ namespace UI.Core.Factory.Controls
         public TextBoxMaskedControl(UiControl configuration, DynamicPropertyBase property) : base(configuration, property) { }
     }
 
-    /// <summary>Level-sensor (LLS) parameter group: its nested parameters.</summary>
+    /// <summary>Level-sensor (LLS) parameter group: its nested parameters, and the sensor's level (I/O <see cref="IoId"/>) while read online.</summary>
     public class LlsControl : GroupBoxControl
     {
+        private object _level;
+
         public LlsControl(UiControl configuration, IEnumerable<ControlBase> controls) : base(configuration, controls) { }
+
+        public int IoId => Configuration.IoId;
+
+        public object Level
+        {
+            get => _level;
+            set => Set(ref _level, value);
+        }
     }
 
     public class GroupBoxControl : ControlBase

@@ -39,8 +39,8 @@ namespace UI.Core.Factory.Controls
             {
                 case ControlType.TextBox: return new TextBoxControl(uiControl, property);
                 case ControlType.TextBoxMasked: return new TextBoxMaskedControl(uiControl, property);
-                case ControlType.ComboBox:
-                case ControlType.AssignableSensor: return new ComboBoxControl(uiControl, property);
+                case ControlType.ComboBox: return new ComboBoxControl(uiControl, property);
+                case ControlType.AssignableSensor: return new SensorIdControl(uiControl, property);
                 case ControlType.StateSwitch: return new StateSwitchControl(uiControl, property);
                 case ControlType.StateSwitchMasked: return new StateSwitchMaskedControl(uiControl, property);
                 case ControlType.DoubleUpDown: return new DoubleUpDownControl(uiControl, property);

@@ -1,0 +1,8 @@
+using UI.Core.Interfaces;
+
+namespace NORBETRA.Configurator.Dallas
+{
+    public class DallasModel : ConfigurableModelAbstract
+    {
+    }
+}

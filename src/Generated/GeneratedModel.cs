@@ -1,0 +1,8 @@
+using UI.Core.Interfaces;
+
+namespace NORBETRA.Configurator.Generated
+{
+    public class GeneratedModel : ConfigurableModelAbstract
+    {
+    }
+}
