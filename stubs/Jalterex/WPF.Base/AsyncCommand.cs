@@ -1,6 +1,5 @@
 // Stand-in for the Jalterex MVVM commands: commands that run a cancellable task, with a command that cancels it.
 using System;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -33,26 +32,8 @@ namespace Jalterex.WPF.Base
         /// <summary>Raised when the running state changes and, for WPF controls, whenever WPF asks commands again (as after input).</summary>
         public event EventHandler CanExecuteChanged
         {
-            add
-            {
-                _canExecuteChanged += value;
-                Requery(value, true);
-            }
-            remove
-            {
-                _canExecuteChanged -= value;
-                Requery(value, false);
-            }
-        }
-
-        // Kept apart so that WPF is touched only when a subscriber comes.
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static void Requery(EventHandler handler, bool add)
-        {
-            if (add)
-                CommandManager.RequerySuggested += handler;
-            else
-                CommandManager.RequerySuggested -= handler;
+            add { _canExecuteChanged += value; CommandRequery.Follow(value, true); }
+            remove { _canExecuteChanged -= value; CommandRequery.Follow(value, false); }
         }
 
         public ICommand CancelCommand { get; }

@@ -1,6 +1,7 @@
 // Stand-in for the Jalterex MVVM commands: a command that runs a delegate.
 using System;
 using System.Globalization;
+using System.Runtime.CompilerServices;
 using System.Windows.Input;
 
 namespace Jalterex.WPF.Base
@@ -16,13 +17,20 @@ namespace Jalterex.WPF.Base
             _canExecute = canExecute;
         }
 
-        public event EventHandler CanExecuteChanged;
+        private EventHandler _canExecuteChanged;
+
+        /// <summary>Raised on demand and, for WPF controls, whenever WPF asks commands again (as after input).</summary>
+        public event EventHandler CanExecuteChanged
+        {
+            add { _canExecuteChanged += value; CommandRequery.Follow(value, true); }
+            remove { _canExecuteChanged -= value; CommandRequery.Follow(value, false); }
+        }
 
         public bool CanExecute(object parameter) => _canExecute == null || _canExecute();
 
         public void Execute(object parameter) => _execute();
 
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+        public void RaiseCanExecuteChanged() => _canExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 
     public class RelayCommand<T> : ICommand
@@ -36,13 +44,33 @@ namespace Jalterex.WPF.Base
             _canExecute = canExecute;
         }
 
-        public event EventHandler CanExecuteChanged;
+        private EventHandler _canExecuteChanged;
+
+        /// <summary>Raised on demand and, for WPF controls, whenever WPF asks commands again (as after input).</summary>
+        public event EventHandler CanExecuteChanged
+        {
+            add { _canExecuteChanged += value; CommandRequery.Follow(value, true); }
+            remove { _canExecuteChanged -= value; CommandRequery.Follow(value, false); }
+        }
 
         public bool CanExecute(object parameter) => _canExecute == null || _canExecute(CommandParameter.To<T>(parameter));
 
         public void Execute(object parameter) => _execute(CommandParameter.To<T>(parameter));
 
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+        public void RaiseCanExecuteChanged() => _canExecuteChanged?.Invoke(this, EventArgs.Empty);
+    }
+
+    internal static class CommandRequery
+    {
+        // Kept apart so that WPF is touched only when a control subscribes.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void Follow(EventHandler handler, bool add)
+        {
+            if (add)
+                CommandManager.RequerySuggested += handler;
+            else
+                CommandManager.RequerySuggested -= handler;
+        }
     }
 
     internal static class CommandParameter
