@@ -122,8 +122,9 @@ namespace NORBETRA.Configurator.Tests
         public void LoadTypeDefaultsToReadingTheDevice()
         {
             Assert.Equal(LoadType.NotSet, SettingsHelper.GetLoadType("0.0.1", "NONE", 7));
-            SettingsHelper.InitializeLoadSettings("1.0.0", "NB920", 1);
-            Assert.Equal(LoadType.LoadFromDevice, SettingsHelper.GetLoadType("1.0.0", "NB920", 1));
+            // A spec id no other test connects with, so its settings are not registered yet.
+            SettingsHelper.InitializeLoadSettings("1.0.0", "NB920", 3);
+            Assert.Equal(LoadType.LoadFromDevice, SettingsHelper.GetLoadType("1.0.0", "NB920", 3));
         }
 
         [Fact]

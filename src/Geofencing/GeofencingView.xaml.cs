@@ -10,6 +10,8 @@ namespace NORBETRA.Configurator.Geofencing
         public GeofencingView()
         {
             InitializeComponent();
+            // Each time the page is shown, the I/O-dependency warnings of its zones are recomputed.
+            Loaded += (s, e) => ((GeofencingViewModel)DataContext).GeofencingViewLoadedCommand.Execute(null);
         }
     }
 }

@@ -27,7 +27,14 @@ namespace Jalterex.WPF.Base
             CancelCommand = new RelayCommand(() => _cancellationTokenSource?.Cancel(), () => IsRunning);
         }
 
-        public event EventHandler CanExecuteChanged;
+        private EventHandler _canExecuteChanged;
+
+        /// <summary>Raised when the running state changes and, for WPF controls, whenever WPF asks commands again (as after input).</summary>
+        public event EventHandler CanExecuteChanged
+        {
+            add { _canExecuteChanged += value; CommandRequery.Follow(value, true); }
+            remove { _canExecuteChanged -= value; CommandRequery.Follow(value, false); }
+        }
 
         public ICommand CancelCommand { get; }
 
@@ -38,7 +45,7 @@ namespace Jalterex.WPF.Base
             {
                 if (SetProperty(ref _isRunning, value))
                 {
-                    CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+                    _canExecuteChanged?.Invoke(this, EventArgs.Empty);
                     ((RelayCommand)CancelCommand).RaiseCanExecuteChanged();
                 }
             }
@@ -66,7 +73,7 @@ namespace Jalterex.WPF.Base
             }
         }
 
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+        public void RaiseCanExecuteChanged() => _canExecuteChanged?.Invoke(this, EventArgs.Empty);
 
         protected abstract Task Run(object parameter, CancellationToken cancellationToken);
     }
