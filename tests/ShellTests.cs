@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Configuration.Generator.Shared.XmlModels;
 using Jalterex.WPF.Base;
+using Jalterex.WPF.Base.Extras;
 using NORBETRA.Configurator.Command;
 using NORBETRA.Configurator.ConnectedDeviceStatus;
 using NORBETRA.Configurator.Geofencing;
@@ -185,6 +186,19 @@ namespace NORBETRA.Configurator.Tests
             Assert.Equal("Configuration changes", _prompts.Single());
             Assert.True(TestDevice.CurrentDevice.Connected);
             Assert.NotEmpty(PropertyVault.Default.ResolveChanges().Value);
+        }
+
+        [Fact]
+        public void WindowIsDisabledWhileAFileDialogIsOpen()
+        {
+            TestDevice.Plug();
+            var main = new MainWindowViewModel();
+
+            OpenFileDialogManager.SetState(DialogState.Open);
+            Assert.False(main.IsEnabled);
+
+            OpenFileDialogManager.SetState(DialogState.Closed);
+            Assert.True(main.IsEnabled);
         }
 
         [Fact]
