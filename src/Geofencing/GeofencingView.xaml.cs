@@ -10,6 +10,7 @@ namespace NORBETRA.Configurator.Geofencing
         public GeofencingView()
         {
             InitializeComponent();
+            Loaded += (sender, e) => (DataContext as GeofencingViewModel)?.GeofencingViewLoadedCommand.Execute(null);
         }
     }
 }

@@ -468,7 +468,7 @@ namespace NORBETRA.Configurator.Geofencing
             // Errors while opening the link are ignored and the page shows nothing.
             try
             {
-                System.Diagnostics.Process.Start(url);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true });
             }
             catch (Exception)
             {

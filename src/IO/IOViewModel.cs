@@ -93,7 +93,7 @@ namespace NORBETRA.Configurator.IO
         {
             try
             {
-                System.Diagnostics.Process.Start(url);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true });
             }
             catch (Exception)
             {

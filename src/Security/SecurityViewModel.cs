@@ -141,7 +141,7 @@ namespace NORBETRA.Configurator.Security
 
             try
             {
-                await Task.Run(() => Process.Start(currentDir));
+                await Task.Run(() => Process.Start(new ProcessStartInfo(currentDir) { UseShellExecute = true }));
             }
             catch (Exception ex)
             {

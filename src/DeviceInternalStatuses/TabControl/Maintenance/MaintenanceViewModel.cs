@@ -391,7 +391,7 @@ namespace NORBETRA.Configurator.DeviceInternalStatuses.TabControl.Maintenance
             {
                 // Starting a directory path opens it in the shell. An unset path, before any
                 // capture has run, fails here and is only logged.
-                Process.Start(Model.AccCaptureDir);
+                Process.Start(new ProcessStartInfo(Model.AccCaptureDir) { UseShellExecute = true });
             }
             catch (Exception e)
             {
@@ -403,7 +403,7 @@ namespace NORBETRA.Configurator.DeviceInternalStatuses.TabControl.Maintenance
         {
             try
             {
-                Process.Start(Model.DumpCaptureDir);
+                Process.Start(new ProcessStartInfo(Model.DumpCaptureDir) { UseShellExecute = true });
             }
             catch (Exception e)
             {
@@ -415,7 +415,7 @@ namespace NORBETRA.Configurator.DeviceInternalStatuses.TabControl.Maintenance
         {
             try
             {
-                Process.Start(Model.LogCaptureDir);
+                Process.Start(new ProcessStartInfo(Model.LogCaptureDir) { UseShellExecute = true });
             }
             catch (Exception e)
             {
