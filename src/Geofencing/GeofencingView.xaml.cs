@@ -10,8 +10,7 @@ namespace NORBETRA.Configurator.Geofencing
         public GeofencingView()
         {
             InitializeComponent();
-            // Each time the page is shown, the I/O-dependency warnings of its zones are recomputed.
-            Loaded += (s, e) => ((GeofencingViewModel)DataContext).GeofencingViewLoadedCommand.Execute(null);
+            Loaded += (sender, e) => (DataContext as GeofencingViewModel)?.GeofencingViewLoadedCommand.Execute(null);
         }
     }
 }
