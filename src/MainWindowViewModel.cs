@@ -182,7 +182,7 @@ namespace NORBETRA.Configurator
 			{
 				// Process.Start only launches the installer. The current version is saved right
 				// after the launch, whether or not the installation completes.
-				Process.Start(await ExportDriverFile());
+				Process.Start(new ProcessStartInfo(await ExportDriverFile()) { UseShellExecute = true });
 				_driverService.SaveCurrentVersion();
 			}
 		}
@@ -224,7 +224,7 @@ namespace NORBETRA.Configurator
 
 			if ((await Application.Current.Dispatcher.Invoke(() => _awaitableCallBackNotification.Start(NotificationType.YesNo, driverMessage.ToString(), driverMessageHeader, null))).IsSuccess)
 			{
-				Process.Start(driverPath);
+				Process.Start(new ProcessStartInfo(driverPath) { UseShellExecute = true });
 				_driverService.SaveCurrentVersion();
 			}
 		}

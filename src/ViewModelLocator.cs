@@ -301,6 +301,7 @@ namespace NORBETRA.Configurator
                     Messenger.Instance.Send(DiscoveringServiceStateEventArgs.Stop);
                     ReGenerateConfiguration();
                     MenuViewModel.SelectFirstVisibleItem();
+                    ConnectedDeviceStatusViewModel.InfiniteScan(System.Threading.CancellationToken.None);
                     await CommandViewModel.LoadOnlineDefaultValues();
                     break;
                 case ConfigurationType.Offline:
@@ -321,6 +322,7 @@ namespace NORBETRA.Configurator
                 default:
                     // Any other configuration type tears everything down, returns to the wizard
                     // and clears the selected configurations.
+                    ConnectedDeviceStatusViewModel.ScanRunning = false;
                     CleanConfiguration();
                     CurrentViewModel = ConfiguratorWizardViewModel;
                     _configurationProvider.UnSelectAllConfigurations();

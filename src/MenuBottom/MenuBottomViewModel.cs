@@ -84,7 +84,7 @@ namespace NORBETRA.Configurator.MenuBottom
             {
                 // Hands the string to the shell, which opens it with its default handler; any
                 // failure is swallowed.
-                Process.Start(url);
+                Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
             }
             catch (Exception)
             {

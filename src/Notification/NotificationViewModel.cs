@@ -69,7 +69,7 @@ namespace NORBETRA.Configurator.Notification
         {
             try
             {
-                Process.Start(uri);
+                Process.Start(new ProcessStartInfo(uri) { UseShellExecute = true });
             }
             catch
             {

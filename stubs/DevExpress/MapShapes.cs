@@ -8,10 +8,6 @@ namespace DevExpress.Xpf.Map
 {
     public class GeoPoint : CoordPoint
     {
-        public GeoPoint()
-        {
-        }
-
         public GeoPoint(double latitude, double longitude)
         {
             Latitude = latitude;

@@ -13,14 +13,11 @@ namespace ManyConsole
 
         public string Command { get; private set; }
 
-        public string OneLineDescription { get; private set; }
-
         public List<string> Aliases { get; } = new List<string>();
 
-        public ConsoleCommand IsCommand(string command, string oneLineDescription = "")
+        public ConsoleCommand IsCommand(string command)
         {
             Command = command;
-            OneLineDescription = oneLineDescription;
             return this;
         }
 

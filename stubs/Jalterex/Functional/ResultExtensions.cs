@@ -69,10 +69,7 @@ namespace Jalterex.Functional
             return result;
         }
 
-        /// <summary>Turns a success whose value fails the check into a failure with the given error.</summary>
-        public static Result<T> Ensure<T>(this Result<T> result, Func<T, bool> predicate, string error) => result.Ensure(predicate, error, null);
-
-        /// <summary>As Ensure, and runs onFailed when the check fails.</summary>
+        /// <summary>Turns a success whose value fails the check into a failure with the given error, and runs onFailed.</summary>
         public static Result<T> Ensure<T>(this Result<T> result, Func<T, bool> predicate, string error, Action onFailed)
         {
             if (result.IsFailure || predicate(result.Value))

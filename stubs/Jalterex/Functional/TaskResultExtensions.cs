@@ -8,20 +8,12 @@ namespace Jalterex.Functional
     {
         public static async Task<Result> OnSuccess(this Task<Result> task, Action action) => (await task).OnSuccess(action);
 
-        public static async Task<Result<T>> OnSuccess<T>(this Task<Result<T>> task, Action action) => (await task).OnSuccess(action);
-
         public static async Task<Result<T>> OnSuccess<T>(this Task<Result<T>> task, Action<T> action) => (await task).OnSuccess(action);
 
         public static async Task<Result<T>> OnSuccess<T>(this Task<Result<T>> task, Func<T, Task> action) => await (await task).OnSuccess(action);
 
         /// <summary>On success runs the next operation and yields its result; a failure passes on unchanged.</summary>
         public static async Task<Result<TNext>> OnSuccess<TNext>(this Task<Result> task, Func<Task<Result<TNext>>> next)
-        {
-            var result = await task;
-            return result.IsSuccess ? await next() : Result.Fail<TNext>(result.Error);
-        }
-
-        public static async Task<Result<TNext>> OnSuccess<T, TNext>(this Task<Result<T>> task, Func<Task<Result<TNext>>> next)
         {
             var result = await task;
             return result.IsSuccess ? await next() : Result.Fail<TNext>(result.Error);
@@ -39,19 +31,7 @@ namespace Jalterex.Functional
             return result;
         }
 
-        public static async Task<Result> OnFailure(this Task<Result> task, Func<Task> action)
-        {
-            var result = await task;
-            if (result.IsFailure)
-            {
-                await action();
-            }
-            return result;
-        }
-
         public static async Task<Result<T>> OnFailure<T>(this Task<Result<T>> task, Action action) => (await task).OnFailure(action);
-
-        public static async Task<Result<T>> OnFailure<T>(this Task<Result<T>> task, Action<Result<T>> action) => (await task).OnFailure(action);
 
         public static async Task<Result<T>> OnFailure<T>(this Task<Result<T>> task, Func<Task> action)
         {
@@ -64,13 +44,6 @@ namespace Jalterex.Functional
         }
 
         public static async Task<Result> OnBoth(this Task<Result> task, Action action)
-        {
-            var result = await task;
-            action();
-            return result;
-        }
-
-        public static async Task<Result<T>> OnBoth<T>(this Task<Result<T>> task, Action action)
         {
             var result = await task;
             action();

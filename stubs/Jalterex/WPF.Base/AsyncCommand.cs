@@ -9,10 +9,6 @@ namespace Jalterex.WPF.Base
     public interface IAsyncCommand : ICommand
     {
         Task ExecuteAsync(object parameter);
-
-        ICommand CancelCommand { get; }
-
-        bool IsRunning { get; }
     }
 
     public abstract class AsyncCommandBase : Model, IAsyncCommand
@@ -72,8 +68,6 @@ namespace Jalterex.WPF.Base
                 IsRunning = false;
             }
         }
-
-        public void RaiseCanExecuteChanged() => _canExecuteChanged?.Invoke(this, EventArgs.Empty);
 
         protected abstract Task Run(object parameter, CancellationToken cancellationToken);
     }

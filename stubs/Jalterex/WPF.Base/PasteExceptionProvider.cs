@@ -6,7 +6,5 @@ namespace Jalterex.WPF.Base.Providers
     public static class PasteExceptionProvider
     {
         public static event Action<string> OnPasteException;
-
-        public static void Report(string message) => OnPasteException?.Invoke(message);
     }
 }

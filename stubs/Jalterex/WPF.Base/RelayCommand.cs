@@ -56,8 +56,6 @@ namespace Jalterex.WPF.Base
         public bool CanExecute(object parameter) => _canExecute == null || _canExecute(CommandParameter.To<T>(parameter));
 
         public void Execute(object parameter) => _execute(CommandParameter.To<T>(parameter));
-
-        public void RaiseCanExecuteChanged() => _canExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 
     internal static class CommandRequery

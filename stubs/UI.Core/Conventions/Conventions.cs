@@ -43,7 +43,6 @@ namespace UI.Core.Conventions
         Bluetooth40,
         BleFwUpdate,
         DallasTemperatureSensors,
-        LowLevelSensors,
         HARDWARE_FEATURE_BUTTON_LOG_DETAILED_SCENARIO
     }
 }

@@ -19,7 +19,7 @@ namespace UI.Core.Device.Simulation
         /// &lt;Status Id="770" Type="string|int|uint|long|ulong|byte|double" Value=".." Bytes="hex"/&gt; and &lt;Io .../&gt; alike,
         /// &lt;Dout On="true"/&gt;, &lt;LvCanProgramNumber&gt;, &lt;DumpFile Name=".."&gt;hex&lt;/DumpFile&gt;, &lt;LogLine&gt;, &lt;AccSample X=".." Y=".." Z=".."/&gt;,
         /// &lt;Lock Id=".." Password=".." Status="Locked" Battery="80"/&gt;, &lt;Sensor Type="DallasTemperature" Id="hex"/&gt;, &lt;LoginId&gt;hex&lt;/LoginId&gt;,
-        /// &lt;Sim Index="0|1" Status="PinNeed" Pin=".." Puk=".." PinEnabled="true"/&gt;, &lt;Certificate Path=".." Type="CaCertificate"&gt;hex&lt;/Certificate&gt;,
+        /// &lt;Sim Index="0|1" Status="PinNeed" Pin=".." PinEnabled="true"/&gt;, &lt;Certificate Path=".." Type="CaCertificate"&gt;hex&lt;/Certificate&gt;,
         /// &lt;BluetoothDevice Address=".." Name=".." Pin=".."/&gt;,
         /// &lt;BleDevice Address="hex" SignalStrength="-60" Name=".."&gt;&lt;Service Uuid="hex"&gt;&lt;Characteristic Uuid="hex" Property="18"/&gt;&lt;/Service&gt;&lt;/BleDevice&gt;.
         /// </summary>
@@ -58,7 +58,6 @@ namespace UI.Core.Device.Simulation
                 SimulatedSim sim = Sims[(int)x.Attribute("Index")];
                 sim.Status = typeof(SimStatus).GetField((string)x.Attribute("Status")).GetValue(null) as SimStatus;
                 sim.Pin = (string)x.Attribute("Pin") ?? string.Empty;
-                sim.Puk = (string)x.Attribute("Puk") ?? string.Empty;
                 sim.PinEnabled = (bool?)x.Attribute("PinEnabled") ?? false;
             }
             foreach (XElement x in root.Elements("Certificate"))

@@ -86,9 +86,6 @@ namespace UI.Core.Device.Simulation
 
         public string Pin { get; set; } = string.Empty;
 
-        /// <summary>Code that unblocks the SIM after the PIN attempts ran out.</summary>
-        public string Puk { get; set; } = string.Empty;
-
         /// <summary>Whether the SIM asks for its PIN.</summary>
         public bool PinEnabled { get; set; }
 

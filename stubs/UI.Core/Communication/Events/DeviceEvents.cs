@@ -103,8 +103,7 @@ namespace UI.Core.Communication.Events
     {
         Initializing,
         Transmitting,
-        TransmittionEnd,
-        Failed
+        TransmittionEnd
     }
 
     /// <summary>Progress of reading records: the state, the records read so far and the error of a failed read.</summary>
