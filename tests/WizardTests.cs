@@ -1,7 +1,11 @@
+using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 using Jalterex.Functional;
+using NORBETRA.Configurator.ConfiguratorWizard.Actions;
+using NORBETRA.Configurator.ConnectedDeviceStatus;
 using NORBETRA.Configurator.Utils;
 using SerialPortWrapper;
 using UI.Core.Communication.Events.Notification;
@@ -16,8 +20,8 @@ namespace NORBETRA.Configurator.Tests
 {
     /// <summary>
     /// The home wizard. ConfiguratorWizardViewModel can't be built here (its model creates WPF
-    /// collection views) and ConnectedDeviceStatusViewModel enters with ViewModelLocator, so these
-    /// tests cover the ICCID unlock helper the wizard calls and the messenger rule it rests on.
+    /// collection views), so these tests cover the connection watchdog, the ICCID unlock helper the
+    /// wizard calls, the catalogue filters' debounce and the messenger rule it rests on.
     /// </summary>
     public class WizardTests
     {
@@ -123,6 +127,55 @@ namespace NORBETRA.Configurator.Tests
 
             Assert.Equal(2, wizardReceived);
             Assert.Equal(1, pageReceived);
+        }
+
+        [Fact]
+        public async Task ConnectionScanRunsWhileSessionHoldsAndReportsLostConnection()
+        {
+            SimulatedDevice device = TestDevice.Plug();
+            TestDevice.CurrentDevice.InitializeOnline(ConnectedDevice.Create(TestDevice.Port, ConnectionType.Com, device.ReadInfo(), null));
+            Assert.True((await TestDevice.Executor.OnConnectAsyncCommand(CancellationToken.None, false)).IsSuccess);
+            var failures = new List<string>();
+            Messenger.Instance.Subscribe<NotificationEventArgs>(failures, n => { if (n is MessageNotificationEventArgs m && m.NotificationType == NotificationType.Failure) failures.Add(m.Message); });
+            try
+            {
+                var status = new ConnectedDeviceStatusViewModel();
+                Task scan = status.InfiniteScan(CancellationToken.None);
+                await Task.Delay(300);
+                Assert.False(scan.IsCompleted);
+                Assert.True(status.ScanRunning);
+                Assert.Empty(failures);
+
+                // The next poll, 5 s on, finds the session gone.
+                device.Reboot();
+                Assert.Same(scan, await Task.WhenAny(scan, Task.Delay(9000)));
+                Assert.False(status.ScanRunning);
+                Assert.Equal(new[] { "Lost connection with device" }, failures);
+            }
+            finally
+            {
+                Messenger.Instance.UnSubscribe<NotificationEventArgs>(failures);
+            }
+        }
+
+        [Fact]
+        public async Task DeferredActionRunsOnceAfterLastDefersDelay()
+        {
+            var delay = TimeSpan.FromMilliseconds(600);
+            var clock = Stopwatch.StartNew();
+            var runs = new List<TimeSpan>();
+            var ran = new TaskCompletionSource<bool>();
+            var action = DeferredAction.Create(() => { runs.Add(clock.Elapsed); ran.TrySetResult(true); });
+
+            action.Defer(delay);
+            await Task.Delay(300);
+            TimeSpan lastDefer = clock.Elapsed;
+            action.Defer(delay);
+
+            await Task.WhenAny(ran.Task, Task.Delay(5000));
+            await Task.Delay(800);
+            Assert.Single(runs);
+            Assert.True(runs[0] - lastDefer >= delay - TimeSpan.FromMilliseconds(30));
         }
     }
 }
