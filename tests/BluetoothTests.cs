@@ -4,10 +4,8 @@ using System.Threading.Tasks;
 using Configuration.Generator.Shared.XmlModels;
 using NORBETRA.Configurator.Bluetooth;
 using NORBETRA.Configurator.Bluetooth40;
-using SerialPortWrapper;
 using UI.Core.Communication.Events.Notification;
 using UI.Core.Conventions;
-using UI.Core.Device;
 using UI.Core.Device.Simulation;
 using UI.Core.EventMessenger;
 using UI.Core.Factory.Controls;
@@ -25,16 +23,13 @@ namespace NORBETRA.Configurator.Tests
         private static async Task<SimulatedDevice> Connect()
         {
             SimulatedDevice device = TestDevice.Plug();
-            DeviceInfo info = (await TestDevice.Executor.OnGetDeviceInfoFromPort(TestDevice.Port, ConnectionType.Com)).Value;
-            TestDevice.CurrentDevice.InitializeOnline(ConnectedDevice.Create(TestDevice.Port, ConnectionType.Com, info, null));
-            Assert.True((await TestDevice.Executor.OnConnectAsyncCommand(default, false)).IsSuccess);
+            await TestDevice.ConnectAsync();
             return device;
         }
 
         private static T View<T>() where T : ViewConfiguration
         {
-            var version = TestDevice.Provider.GetSupportedConfigurationVersion("1.0.0", "NB920", 1).Value;
-            TestDevice.Provider.SetCurrentConfigurationByIdentity(version.Identity, null, null);
+            TestDevice.SelectBaseConfiguration();
             return TestDevice.Provider.Provide().Value.GeneratedViewsList.OfType<T>().Single();
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Jalterex.WPF.Base;
@@ -16,12 +15,10 @@ using NORBETRA.Configurator.LoadSettings;
 using NORBETRA.Configurator.MenuBottom;
 using NORBETRA.Configurator.Notification;
 using NORBETRA.Configurator.Reboot;
-using SerialPortWrapper;
 using UI.Core;
 using UI.Core.Communication.Events;
 using UI.Core.Communication.Events.FileDownload;
 using UI.Core.Communication.Events.Notification;
-using UI.Core.Device;
 using UI.Core.Device.Simulation;
 using UI.Core.EventMessenger;
 using UI.Core.Factory;
@@ -69,11 +66,7 @@ namespace NORBETRA.Configurator.Tests
             device.Parameters[1000] = string.Empty;
             device.DefaultParameters[113] = "0";
             device.DefaultParameters[114] = "60";
-            var info = (await TestDevice.Executor.OnGetDeviceInfoFromPort(TestDevice.Port, ConnectionType.Com)).Value;
-            var version = TestDevice.Provider.GetSupportedConfigurationVersion(info.ConfigurationVersion, info.HwVersion, info.SpecId).Value;
-            TestDevice.Provider.SetCurrentConfigurationByIdentity(version.Identity, info.FwHwFeatures, info.HardwareInfo);
-            TestDevice.CurrentDevice.InitializeOnline(ConnectedDevice.Create(TestDevice.Port, ConnectionType.Com, info, version));
-            Assert.True((await TestDevice.Executor.OnConnectAsyncCommand(CancellationToken.None, false)).IsSuccess);
+            await TestDevice.ConnectAsync();
             PropertyVault.Default.Clear();
             PropertyVault.Default.GenerateProperty(113, "Byte", "0");
             PropertyVault.Default.GenerateProperty(114, "UInt16", "60");
@@ -84,9 +77,7 @@ namespace NORBETRA.Configurator.Tests
         /// <summary>The locator the store command asks for the shown page; only its CurrentViewModel is needed here.</summary>
         private static void ShowPage(ViewModel page)
         {
-            var locator = (ViewModelLocator)RuntimeHelpers.GetUninitializedObject(typeof(ViewModelLocator));
-            locator.CurrentViewModel = page;
-            ResourceLocator.Register(nameof(ViewModelLocator), locator);
+            TestDevice.RegisterLocator().CurrentViewModel = page;
         }
 
         private sealed class Page : ViewModel

@@ -22,8 +22,7 @@ namespace NORBETRA.Configurator.Tests
 
         public GeofencingIoTests()
         {
-            var version = TestDevice.Provider.GetSupportedConfigurationVersion("1.0.0", "NB920", 1).Value;
-            TestDevice.Provider.SetCurrentConfigurationByIdentity(version.Identity, null, null);
+            TestDevice.SelectBaseConfiguration();
         }
 
         /// <summary>Zones of all pages share their parameters, so each shown page leaves the map when its test ends.</summary>
@@ -249,7 +248,7 @@ namespace NORBETRA.Configurator.Tests
                 await Task.Delay(200);
                 Assert.Null(model.IoTrackItems[0].Value);
 
-                await Connect();
+                await TestDevice.ConnectAsync();
                 for (int i = 0; i < 50 && model.IoTrackItems[0].Value == null; i++)
                 {
                     await Task.Delay(100);
@@ -261,14 +260,6 @@ namespace NORBETRA.Configurator.Tests
                 cancellation.Cancel();
                 await scan.WaitAsync(TimeSpan.FromSeconds(5));
             }
-        }
-
-        private static async Task Connect()
-        {
-            var info = (await TestDevice.Executor.OnGetDeviceInfoFromPort(TestDevice.Port, SerialPortWrapper.ConnectionType.Com)).Value;
-            var version = TestDevice.Provider.GetSupportedConfigurationVersion("1.0.0", "NB920", 1).Value;
-            TestDevice.CurrentDevice.InitializeOnline(UI.Core.Device.ConnectedDevice.Create(TestDevice.Port, SerialPortWrapper.ConnectionType.Com, info, version));
-            Assert.True((await TestDevice.Executor.OnConnectAsyncCommand(CancellationToken.None, false)).IsSuccess);
         }
     }
 }

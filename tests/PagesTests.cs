@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using Configuration.Generator.Shared.XmlModels;
 using Configuration.Generator.Shared.XmlModels.Presets;
@@ -15,13 +14,11 @@ using NORBETRA.Configurator.IButtonLogScenario;
 using NORBETRA.Configurator.Properties;
 using NORBETRA.Configurator.Rs232Rs485;
 using NORBETRA.Portation;
-using SerialPortWrapper;
 using UI.Core;
 using UI.Core.Communication.Events.Notification;
 using UI.Core.Communication.Events.Presets;
 using UI.Core.Communication.Responses.AdvancedResponses;
 using UI.Core.Conventions;
-using UI.Core.Device;
 using UI.Core.Device.Simulation;
 using UI.Core.EventMessenger;
 using UI.Core.Factory;
@@ -40,8 +37,7 @@ namespace NORBETRA.Configurator.Tests
 
         public PagesTests()
         {
-            var version = TestDevice.Provider.GetSupportedConfigurationVersion("1.0.0", "NB920", 1).Value;
-            TestDevice.Provider.SetCurrentConfigurationByIdentity(version.Identity, null, null);
+            TestDevice.SelectBaseConfiguration();
             TestDevice.Plug();
             Settings.Default.PresetsDir = _presetsDir;
             // Answers prompts and collects failures as the notification overlay would.
@@ -73,10 +69,8 @@ namespace NORBETRA.Configurator.Tests
         {
             var device = TestDevice.Plug();
             setUp(device);
-            var info = (await TestDevice.Executor.OnGetDeviceInfoFromPort(TestDevice.Port, ConnectionType.Com)).Value;
-            TestDevice.CurrentDevice.InitializeOnline(ConnectedDevice.Create(TestDevice.Port, ConnectionType.Com, info, null));
+            await TestDevice.ConnectAsync();
             TestDevice.CurrentDevice.SetConfigurationTypeOnline();
-            Assert.True((await TestDevice.Executor.OnConnectAsyncCommand(CancellationToken.None, false)).IsSuccess);
             return device;
         }
 

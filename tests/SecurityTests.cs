@@ -3,19 +3,15 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using NORBETRA.Configurator.Properties;
 using NORBETRA.Configurator.Security;
 using NORBETRA.Configurator.SecurityOffline;
-using SerialPortWrapper;
 using UI.Core;
 using UI.Core.Communication.Events;
 using UI.Core.Communication.Events.Notification;
 using UI.Core.Conventions;
-using UI.Core.Device;
 using UI.Core.Device.Simulation;
 using UI.Core.EventMessenger;
 using UI.Core.Factory.Controls;
@@ -39,14 +35,9 @@ namespace NORBETRA.Configurator.Tests
         {
             _device = TestDevice.Plug();
             _device.KeywordSupported = true;
-            var info = TestDevice.Executor.OnGetDeviceInfoFromPort(TestDevice.Port, ConnectionType.Com).Result.Value;
-            TestDevice.CurrentDevice.InitializeOnline(ConnectedDevice.Create(TestDevice.Port, ConnectionType.Com, info, null));
+            TestDevice.ConnectAsync().Wait();
             TestDevice.CurrentDevice.SetConfigurationTypeOnline();
-            Assert.True(TestDevice.Executor.OnConnectAsyncCommand(CancellationToken.None, false).Result.IsSuccess);
-            // The locator can't be built here (its wizard makes WPF collection views): only its main view model is given.
-            var locator = (ViewModelLocator)RuntimeHelpers.GetUninitializedObject(typeof(ViewModelLocator));
-            typeof(ViewModelLocator).GetField("<MainViewModel>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(locator, new MainWindowViewModel());
-            ResourceLocator.Register("ViewModelLocator", locator);
+            TestDevice.RegisterLocator((nameof(ViewModelLocator.MainViewModel), new MainWindowViewModel()));
             Messenger.Instance.Subscribe<MessageNotificationEventArgs>(this, _messages.Add);
         }
 
@@ -371,10 +362,8 @@ namespace NORBETRA.Configurator.Tests
         [Fact]
         public void OfflinePageShowsKeywordOfConfiguration()
         {
-            var provider = TestDevice.Provider;
-            var version = provider.GetSupportedConfigurationVersion("1.0.0", "NB920", 1).Value;
-            provider.SetCurrentConfigurationByIdentity(version.Identity, null, null);
-            var configuration = provider.Provide().Value;
+            TestDevice.SelectBaseConfiguration();
+            var configuration = TestDevice.Provider.Provide().Value;
 
             var page = new OfflineSecurityViewModel();
             Assert.True(page.CreateControls(configuration.Keyword).IsSuccess);

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.CompilerServices;
-using System.Threading;
 using System.Threading.Tasks;
 using Configuration.Generator.Shared.XmlModels;
 using Jalterex.WPF.Base;
@@ -13,12 +11,10 @@ using NORBETRA.Configurator.ConnectedDeviceStatus;
 using NORBETRA.Configurator.Geofencing;
 using NORBETRA.Configurator.IO;
 using NORBETRA.Configurator.Menu;
-using SerialPortWrapper;
 using UI.Core;
 using UI.Core.Communication.Events.Notification;
 using UI.Core.Controls;
 using UI.Core.Conventions;
-using UI.Core.Device;
 using UI.Core.Device.Simulation;
 using UI.Core.EventMessenger;
 using UI.Core.Factory;
@@ -64,14 +60,11 @@ namespace NORBETRA.Configurator.Tests
             public override void OnChangeCleanup() => Cleanups++;
         }
 
-        private static void Set(object target, string property, object value) =>
-            target.GetType().GetField($"<{property}>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-
         private static MenuItem Item(ViewModel page, DependOn dependOn = DependOn.Configuration, bool visible = true)
         {
             var item = (MenuItem)RuntimeHelpers.GetUninitializedObject(typeof(MenuItem));
-            Set(item, nameof(MenuItem.ViewModel), page);
-            Set(item, nameof(MenuItem.DependOn), dependOn);
+            TestDevice.Set(item, nameof(MenuItem.ViewModel), page);
+            TestDevice.Set(item, nameof(MenuItem.DependOn), dependOn);
             item.IsVisible = visible;
             item.IsEnabled = true;
             return item;
@@ -79,16 +72,12 @@ namespace NORBETRA.Configurator.Tests
 
         private static ViewModelLocator Locator(params MenuItem[] generated)
         {
-            var locator = (ViewModelLocator)RuntimeHelpers.GetUninitializedObject(typeof(ViewModelLocator));
             var menu = new MenuViewModel();
             foreach (MenuItem item in generated)
             {
                 menu.AddMenuItem(item);
             }
-            Set(locator, nameof(ViewModelLocator.MenuViewModel), menu);
-            Set(locator, nameof(ViewModelLocator.CommandViewModel), new CommandViewModel());
-            ResourceLocator.Register(nameof(ViewModelLocator), locator);
-            return locator;
+            return TestDevice.RegisterLocator((nameof(ViewModelLocator.MenuViewModel), menu), (nameof(ViewModelLocator.CommandViewModel), new CommandViewModel()));
         }
 
         /// <summary>Plugs and connects a device as the wizard does, with parameters 113 (codec), 114 and 45002 (CAN program) in the store.</summary>
@@ -98,12 +87,8 @@ namespace NORBETRA.Configurator.Tests
             device.Parameters[113] = "0";
             device.Parameters[114] = "30";
             device.Parameters[45002] = "0";
-            var info = (await TestDevice.Executor.OnGetDeviceInfoFromPort(TestDevice.Port, ConnectionType.Com)).Value;
-            var version = TestDevice.Provider.GetSupportedConfigurationVersion(info.ConfigurationVersion, info.HwVersion, info.SpecId).Value;
-            TestDevice.Provider.SetCurrentConfigurationByIdentity(version.Identity, info.FwHwFeatures, info.HardwareInfo);
-            TestDevice.CurrentDevice.InitializeOnline(ConnectedDevice.Create(TestDevice.Port, ConnectionType.Com, info, version));
+            await TestDevice.ConnectAsync();
             TestDevice.CurrentDevice.SetConfigurationTypeOnline();
-            Assert.True((await TestDevice.Executor.OnConnectAsyncCommand(CancellationToken.None, false)).IsSuccess);
             PropertyVault.Default.Clear();
             PropertyVault.Default.GenerateProperty(113, "Byte", "0");
             PropertyVault.Default.GenerateProperty(114, "UInt16", "30");

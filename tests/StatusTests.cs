@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.CompilerServices;
-using System.Threading;
 using System.Threading.Tasks;
 using NORBETRA.Configurator.ConnectedDeviceStatus;
 using NORBETRA.Configurator.DeviceInternalStatuses;
@@ -20,7 +17,6 @@ using UI.Core;
 using UI.Core.Communication.Events.Notification;
 using UI.Core.Communication.Models;
 using UI.Core.Communication.Responses.AdvancedResponses;
-using UI.Core.Device;
 using UI.Core.Device.Simulation;
 using UI.Core.EventMessenger;
 using Xunit;
@@ -59,17 +55,8 @@ namespace NORBETRA.Configurator.Tests
         private static async Task<SimulatedDevice> Connect()
         {
             SimulatedDevice device = TestDevice.Plug();
-            DeviceInfo info = device.ReadInfo();
-            var version = TestDevice.Provider.GetSupportedConfigurationVersion(info.ConfigurationVersion, info.HwVersion, info.SpecId).Value;
-            TestDevice.Provider.SetCurrentConfigurationByIdentity(version.Identity, info.FwHwFeatures, info.HardwareInfo);
-            TestDevice.CurrentDevice.InitializeOnline(ConnectedDevice.Create(TestDevice.Port, ConnectionType.Com, info, version));
-            Assert.True((await TestDevice.Executor.OnConnectAsyncCommand(CancellationToken.None, false)).IsSuccess);
-
-            // The locator is the program's shell; only its connection status view model is read here.
-            var locator = (ViewModelLocator)RuntimeHelpers.GetUninitializedObject(typeof(ViewModelLocator));
-            typeof(ViewModelLocator).GetField("<ConnectedDeviceStatusViewModel>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic)
-                .SetValue(locator, new ConnectedDeviceStatusViewModel());
-            ResourceLocator.Register("ViewModelLocator", locator);
+            await TestDevice.ConnectAsync();
+            TestDevice.RegisterLocator((nameof(ViewModelLocator.ConnectedDeviceStatusViewModel), new ConnectedDeviceStatusViewModel()));
             return device;
         }
 

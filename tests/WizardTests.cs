@@ -9,7 +9,6 @@ using NORBETRA.Configurator.ConnectedDeviceStatus;
 using NORBETRA.Configurator.Utils;
 using SerialPortWrapper;
 using UI.Core.Communication.Events.Notification;
-using UI.Core.Device;
 using UI.Core.Device.Simulation;
 using UI.Core.DiscoveringServices.Events;
 using UI.Core.EventMessenger;
@@ -33,8 +32,7 @@ namespace NORBETRA.Configurator.Tests
             SimulatedDevice device = TestDevice.Plug();
             device.IccidBindStatus = IccidBindStatus.Locked;
             device.IccidActivationCode = ActivationCode;
-            TestDevice.CurrentDevice.InitializeOnline(ConnectedDevice.Create(TestDevice.Port, ConnectionType.Com, device.ReadInfo(), null));
-            Assert.True((await TestDevice.Executor.OnConnectAsyncCommand(CancellationToken.None, false)).IsSuccess);
+            await TestDevice.ConnectAsync();
             return device;
         }
 
@@ -133,8 +131,7 @@ namespace NORBETRA.Configurator.Tests
         public async Task ConnectionScanRunsWhileSessionHoldsAndReportsLostConnection()
         {
             SimulatedDevice device = TestDevice.Plug();
-            TestDevice.CurrentDevice.InitializeOnline(ConnectedDevice.Create(TestDevice.Port, ConnectionType.Com, device.ReadInfo(), null));
-            Assert.True((await TestDevice.Executor.OnConnectAsyncCommand(CancellationToken.None, false)).IsSuccess);
+            await TestDevice.ConnectAsync();
             var failures = new List<string>();
             Messenger.Instance.Subscribe<NotificationEventArgs>(failures, n => { if (n is MessageNotificationEventArgs m && m.NotificationType == NotificationType.Failure) failures.Add(m.Message); });
             try
