@@ -1,4 +1,4 @@
-// Stand-in for UI.Core's device link: locks, bus sensor ids and iButton logins, answered from the SimulatedDevice (helper C2's part).
+// Stand-in for UI.Core's device link: locks, bus sensor ids and iButton logins, answered from the SimulatedDevice.
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;

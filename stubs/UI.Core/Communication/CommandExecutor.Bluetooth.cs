@@ -1,4 +1,4 @@
-// Stand-in for UI.Core's device link: the device's Bluetooth radio (scan, pairing, paired list, Low Energy devices), answered from the SimulatedDevice (helper C2's part).
+// Stand-in for UI.Core's device link: the device's Bluetooth radio (scan, pairing, paired list, Low Energy devices), answered from the SimulatedDevice.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Stand-in for UI.Core's device link: log, dump and accelerometer captures, answered from the SimulatedDevice and written into the given folder (helper C2's part).
+// Stand-in for UI.Core's device link: log, dump and accelerometer captures, answered from the SimulatedDevice and written into the given folder.
 using System;
 using System.IO;
 using System.Linq;

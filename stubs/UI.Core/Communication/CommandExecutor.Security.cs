@@ -1,4 +1,4 @@
-// Stand-in for UI.Core's device link: SIM PIN operations, SIM lock and certificate files, answered from the SimulatedDevice (helper C2's part).
+// Stand-in for UI.Core's device link: SIM PIN operations, SIM lock and certificate files, answered from the SimulatedDevice.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// Stand-in for UI.Core's device link: statuses, GSM counters, memory card, outputs, CAN program numbers and server check, answered from the SimulatedDevice (helper C2's part).
+// Stand-in for UI.Core's device link: statuses, GSM counters, memory card, outputs, CAN program numbers and server check, answered from the SimulatedDevice.
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;

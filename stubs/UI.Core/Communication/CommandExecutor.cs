@@ -1,7 +1,5 @@
 // Stand-in for UI.Core's device link: the command executor, answering from the in-memory SimulatedDevice.
 // Namespace UI.Core, not UI.Core.Communication: callers such as RebootViewModel reach CommandExecutor/ICommunication with `using UI.Core;` only.
-// Split: this core file (connect, device info, keyword, ICCID, configuration, records, firmware, reboot) is helper C1's;
-// CommandExecutor.<Area>.cs files (statuses, SIM, certificates, Bluetooth, Dallas, iButton, lock, capture, GSM, outputs, CAN, server check) are helper C2's.
 // AdvancedResponse values given here: GetIccidBindStatus -> IccidBindStatus; BindIccid/UnlockIccid -> bool (code accepted);
 // GetSingleParameterData -> the StatusData of that status id.
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for UI.Core's device link interface: SIM PIN and SIM lock, certificate files (helper C2's part).
+// Stand-in for UI.Core's device link interface: SIM PIN and SIM lock, certificate files.
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;

@@ -1,4 +1,4 @@
-// Stand-in for UI.Core's device link interface: statuses, GSM counters, memory card, captures, outputs, server check, locks, iButtons (helper C2's part).
+// Stand-in for UI.Core's device link interface: statuses, GSM counters, memory card, captures, outputs, server check, locks, iButtons.
 using System;
 using System.Collections.Generic;
 using System.Threading;

@@ -1,5 +1,5 @@
 // Stand-in for UI.Core's device link interface (CommandExecutor implements it).
-// Namespace UI.Core: callers reach it with `using UI.Core;` only. Split: the core commands here (helper C1); ICommunication.<Area>.cs (helper C2).
+// Namespace UI.Core: callers reach it with `using UI.Core;` only.
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;

@@ -1,4 +1,4 @@
-// Stand-in for the device itself: the locks, 1-Wire sensors and iButtons attached to it (helper C2's part).
+// Stand-in for the device itself: the locks, 1-Wire sensors and iButtons attached to it.
 using System.Collections.Generic;
 using UI.Core.Communication.Models;
 using UI.Core.Helpers.Enums;

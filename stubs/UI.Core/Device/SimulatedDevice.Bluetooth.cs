@@ -1,4 +1,4 @@
-// Stand-in for the device itself: its Bluetooth radio with the devices in range, found and paired (helper C2's part).
+// Stand-in for the device itself: its Bluetooth radio with the devices in range, found and paired.
 using System.Collections.Generic;
 using UI.Core.Communication;
 

@@ -1,4 +1,4 @@
-// Stand-in for the device itself: its debug log and accelerometer (helper C2's part).
+// Stand-in for the device itself: its debug log and accelerometer.
 using System.Collections.Generic;
 
 namespace UI.Core.Device.Simulation

@@ -1,4 +1,4 @@
-// Stand-in for the device itself: reads the statuses, SIMs, files, Bluetooth, lock, sensor and capture parts of a device description (helper C2's part).
+// Stand-in for the device itself: reads the statuses, SIMs, files, Bluetooth, lock, sensor and capture parts of a device description.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,4 +1,4 @@
-// Stand-in for the device itself: its two SIM cards and stored certificate files (helper C2's part).
+// Stand-in for the device itself: its two SIM cards and stored certificate files.
 using System.Collections.Generic;
 using UI.Core.Communication;
 using UI.Core.Helpers;

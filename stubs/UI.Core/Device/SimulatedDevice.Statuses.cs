@@ -1,4 +1,4 @@
-// Stand-in for the device itself: its statuses, outputs, GSM counters, memory card, CAN adapter and server link (helper C2's part).
+// Stand-in for the device itself: its statuses, outputs, GSM counters, memory card, CAN adapter and server link.
 using System.Collections.Generic;
 using System.Linq;
 using UI.Core.Communication.Responses.AdvancedResponses;

@@ -1,6 +1,4 @@
 // Stand-in for the device itself: the in-memory device state the CommandExecutor stand-in answers from.
-// Split: this core file (port, info, parameters, keyword, ICCID, records, firmware, reboot) is helper C1's;
-// SimulatedDevice.<Area>.cs files (statuses, SIM, certificates, Bluetooth, Dallas, iButton, lock, capture, GSM, outputs, CAN, server check) are helper C2's.
 using System;
 using System.Collections.Generic;
 using System.IO;

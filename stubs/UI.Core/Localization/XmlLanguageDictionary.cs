@@ -1,4 +1,4 @@
-// Stand-in for UI.Core's XML language dictionary (kept beside the Jalterex dictionary it extends): texts and tooltips read from a culture's XML file.
+// Stand-in for UI.Core's XML language dictionary, extending the Jalterex dictionary: texts and tooltips read from a culture's XML file.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
