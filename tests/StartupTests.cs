@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -145,6 +146,15 @@ namespace NORBETRA.Configurator.Tests
             Assert.Equal(new[] { DoutState.ON, DoutState.OFF, DoutState.OFF }, defaultDouts.Select(x => x.State));
 
             Assert.Empty(mapper.Map(new List<ResponseValue> { new ResponseValue(783u, new StatusData("3")) }, false));
+        }
+
+        [Fact]
+        public void TheBuiltConfigFileOpensAsTheSettingsReadIt()
+        {
+            var map = new ExeConfigurationFileMap { ExeConfigFilename = typeof(LogCleanup).Assembly.Location + ".config" };
+            var config = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None);
+            Assert.NotNull(config.GetSection("log4net"));
+            Assert.Null(config.GetSection("userSettings/NORBETRA.Configurator.Properties.Settings"));
         }
 
         [Fact]
