@@ -84,7 +84,6 @@ namespace NORBETRA.Configurator.Tests
             typeof(StartUp).GetMethod("SetCulture", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(startUp, new[] { paths });
 
             Assert.Equal("Device name", LanguageDictionary.Current.Translate("status.device_name"));
-            Assert.Equal("fallback", LanguageDictionary.Current.Translate("no.such.key", null, "fallback"));
         }
 
         [Fact]

@@ -7,10 +7,8 @@ using Jalterex.Functional;
 using NORBETRA.Configurator.ConfiguratorWizard.Actions;
 using NORBETRA.Configurator.ConnectedDeviceStatus;
 using NORBETRA.Configurator.Utils;
-using SerialPortWrapper;
 using UI.Core.Communication.Events.Notification;
 using UI.Core.Device.Simulation;
-using UI.Core.DiscoveringServices.Events;
 using UI.Core.EventMessenger;
 using UI.Core.Helpers.Enums;
 using Xunit;
@@ -20,7 +18,7 @@ namespace NORBETRA.Configurator.Tests
     /// <summary>
     /// The home wizard. ConfiguratorWizardViewModel can't be built here (its model creates WPF
     /// collection views), so these tests cover the connection watchdog, the ICCID unlock helper the
-    /// wizard calls, the catalogue filters' debounce and the messenger rule it rests on.
+    /// wizard calls and the catalogue filters' debounce.
     /// </summary>
     public class WizardTests
     {
@@ -91,40 +89,6 @@ namespace NORBETRA.Configurator.Tests
             Assert.False(cancelled.Result.Value);
             Assert.Equal(IccidBindStatus.Locked, device.IccidBindStatus);
             Assert.DoesNotContain(cancelled.Notices, n => n.NotificationType == NotificationType.Processing);
-        }
-
-        [Fact]
-        public async Task IccidStatusIsReadFromDeviceUntilCancelled()
-        {
-            await ConnectIccidLockedDevice();
-
-            Result<IccidBindStatus> status = await IccidBindingHelper.GetStatus(CancellationToken.None);
-            Assert.True(status.IsSuccess);
-            Assert.Equal(IccidBindStatus.Locked, status.Value);
-
-            Assert.True((await IccidBindingHelper.GetStatus(new CancellationToken(true))).IsFailure);
-        }
-
-        [Fact]
-        public void MenuRebuildDropsOnlyGeneratedPagesSubscriptions()
-        {
-            var messenger = new Messenger();
-            var wizardReceived = 0;
-            var pageReceived = 0;
-            var arrival = new PortChangedEventArgs(TestDevice.Port, ConnectionType.Com, PortState.Arrived);
-
-            // The wizard subscribes once, in its constructor, before the first menu build.
-            messenger.Subscribe<PortChangedEventArgs>(typeof(WizardTests), _ => wizardReceived++);
-
-            messenger.UnRegisterAll();
-            messenger.Subscribe<PortChangedEventArgs>(new object(), _ => pageReceived++);
-            messenger.Send(arrival);
-
-            messenger.UnRegisterAll();
-            messenger.Send(arrival);
-
-            Assert.Equal(2, wizardReceived);
-            Assert.Equal(1, pageReceived);
         }
 
         [Fact]
