@@ -52,16 +52,23 @@ namespace NORBETRA.Configurator.Tests
         }
 
         [Fact]
-        public void LoadCommandWithValidateDirWritesAReport()
+        public void LoadCommandWithValidateDirReportsEachSpecValidOrInvalid()
         {
             var dir = Directory.CreateTempSubdirectory().FullName;
             var specs = Directory.CreateDirectory(Path.Combine(dir, "Family", "Specs")).FullName;
-            File.WriteAllText(Path.Combine(specs, "broken.xml"), "<Configuration");
-            var report = Directory.CreateDirectory(Path.Combine(dir, "report")).FullName;
+            var broken = Path.Combine(specs, "broken.xml");
+            File.WriteAllText(broken, "<Configuration");
+            var good = Path.Combine(specs, "good.xml");
+            using (var spec = Assembly.Load("Brand").GetManifestResourceStream("Brand.Configurations.NORBETRA9.Specs.NB920_base.xml"))
+            using (var file = File.Create(good))
+                spec.CopyTo(file);
+            var report = Path.Combine(dir, "report");
 
-            Dispatch(new ApplyBrand(), "load", "--config=" + dir, "--localization=" + dir, "--validatedir=" + report);
+            Dispatch(new ApplyBrand(), "load", "--config=" + dir, "--localization=" + Path.Combine(dir, "texts"), "--validatedir=" + report);
 
-            Assert.NotEmpty(Directory.GetFiles(report));
+            var lines = File.ReadAllLines(Directory.GetFiles(report).Single());
+            Assert.Contains(lines, x => x.StartsWith("FAILED") && x.Contains(broken));
+            Assert.Contains(lines, x => x.StartsWith("OK") && x.Contains(good));
         }
 
         [Fact]
