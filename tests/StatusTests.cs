@@ -3,8 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Threading.Tasks;
 using NORBETRA.Configurator.ConnectedDeviceStatus;
+using NORBETRA.Configurator.Container;
 using NORBETRA.Configurator.DeviceInternalStatuses;
 using NORBETRA.Configurator.DeviceInternalStatuses.Douts;
 using NORBETRA.Configurator.DeviceInternalStatuses.ResponseMappers;
@@ -19,6 +23,7 @@ using UI.Core.Communication.Models;
 using UI.Core.Communication.Responses.AdvancedResponses;
 using UI.Core.Device.Simulation;
 using UI.Core.EventMessenger;
+using Unity;
 using Xunit;
 
 namespace NORBETRA.Configurator.Tests
@@ -26,8 +31,9 @@ namespace NORBETRA.Configurator.Tests
     /// <summary>
     /// The Status page's maintenance and lock tabs against a connected simulated NB920, driven
     /// through their commands; notices are recorded from the Messenger as the overlay gets them.
-    /// (The poll, SD format, HTML export, GSM resets and status converters need WPF: InternalStatus
-    /// holds a Visibility.)
+    /// (The poll, HTML export, GSM resets and status converters need WPF: InternalStatus holds a
+    /// Visibility, so the Status page itself can't be built; its SD format handler is run on an
+    /// unbuilt page.)
     /// </summary>
     [Collection("Device")]
     public class StatusTests : IDisposable
@@ -157,6 +163,41 @@ namespace NORBETRA.Configurator.Tests
             device.ServerReachable = true;
             await maintenance.CheckTsmConnection.ExecuteAsync(null);
             Assert.Equal("Success", Messages.Last());
+        }
+
+        [Fact]
+        public async Task SdFormatAsksFirstThenFormatsTheCardOrShowsTheDevicesError()
+        {
+            SimulatedDevice device = await Connect();
+            device.Statuses[SimulatedDevice.MemoryCardStateId] = new StatusData("1");
+            device.DumpFiles["crash1.bin"] = new byte[] { 1 };
+            // The page's constructor makes WPF statuses: an unbuilt page gets the two links its handler uses.
+            Type type = typeof(DeviceInternalStatusesViewModel);
+            object page = RuntimeHelpers.GetUninitializedObject(type);
+            type.GetField("_commandExecutor", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(page, TestDevice.Executor);
+            type.GetField("_awaitableCallBackNotification", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(page, DependencyFactory.Container.Resolve<IAwaitableCallBackNotification>());
+            Func<Task> format = () => (Task)type.GetMethod("OnFormatMicroSd", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, new object[] { CancellationToken.None });
+            var answers = new Queue<bool>(new[] { false, true, true });
+            Messenger.Instance.Subscribe<CallbackNotificationEventArgs>(answers, p => { if (answers.Dequeue()) p.PositiveCallback(string.Empty); else p.NegativeCallback(); });
+            try
+            {
+                await format();
+                Assert.Single(device.DumpFiles);
+                Assert.Empty(Messages);
+
+                await format();
+                Assert.Empty(device.DumpFiles);
+                Assert.Equal("Format completed", Messages.Last());
+
+                device.Statuses.Remove(SimulatedDevice.MemoryCardStateId);
+                await format();
+                Assert.Equal("No memory card in the device", Messages.Last());
+                Assert.Empty(answers);
+            }
+            finally
+            {
+                Messenger.Instance.UnSubscribe<CallbackNotificationEventArgs>(answers);
+            }
         }
 
         [Fact]
