@@ -142,12 +142,19 @@ namespace NORBETRA.Configurator.Tests
             Assert.Same(page.Model.Zones[2], page.Model.SelectedZone);
             Assert.Equal(new[] { false, false, true, false, false }, page.Model.MapShapes.Select(x => x.IsSelected));
 
+            // A zone drawn as a 6-point polygon, then made a rectangle of its bounds.
             Geozone zone = page.Model.Zones[2];
-            page.ShapeAddedCommand.Execute(new MapGeometryItem { Id = 2, IsSelected = true, MapShape = new MapRectangle { Location = new GeoPoint(20, 10), Width = 0.04, Height = 0.06 } });
+            var drawn = new MapPolygon();
+            foreach (var point in new[] { new GeoPoint(20.06, 10), new GeoPoint(20.06, 10.02), new GeoPoint(20.06, 10.04), new GeoPoint(20, 10.04), new GeoPoint(20, 10.02), new GeoPoint(20, 10) })
+            {
+                drawn.Points.Add(point);
+            }
+            page.ShapeAddedCommand.Execute(new MapGeometryItem { Id = 2, IsSelected = true, MapShape = drawn });
+            zone.ShapeType.UpdateValue((byte)GeozoneType.Rectangle);
 
-            // The polygon takes the rectangle's corners.
+            // The polygon takes the rectangle's corners; the drawn polygon's other points are gone.
             zone.ShapeType.UpdateValue((byte)GeozoneType.Polygon);
-            AssertNear(new[] { 20.06, 10, 20.06, 10.04, 20, 10.04, 20, 10 }, zone.PolygonShape.Coordinates.Take(4).SelectMany(c => new[] { Value(c.yCoordinate), Value(c.xCoordinate) }));
+            AssertNear(new[] { 20.06, 10, 20.06, 10.04, 20, 10.04, 20, 10, 0, 0, 0, 0 }, zone.PolygonShape.Coordinates.Take(6).SelectMany(c => new[] { Value(c.yCoordinate), Value(c.xCoordinate) }));
             Assert.Equal(4, Assert.IsType<MapPolygon>(page.Model.MapShapes[2].MapShape).Points.Count);
 
             // The circle takes the polygon's centre and height (0.06 degrees of latitude).

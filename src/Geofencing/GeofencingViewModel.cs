@@ -616,6 +616,7 @@ namespace NORBETRA.Configurator.Geofencing
             }
             else if (mapShape is MapPolygon mapPolygon)
             {
+                geozone.PolygonShape.ResetToDefault();
                 for (int i = 0; i < mapPolygon.Points.Count; i++)
                 {
                     geozone.PolygonShape.Coordinates[i].yCoordinate.UpdateValue(mapPolygon.Points[i].GetY());
