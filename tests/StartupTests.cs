@@ -1,9 +1,16 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml.Linq;
 using log4net;
 using log4net.Appender;
 using log4net.Config;
@@ -14,6 +21,7 @@ using NORBETRA.Configurator.DeviceInternalStatuses.Douts;
 using NORBETRA.Configurator.DeviceInternalStatuses.ResponseMappers;
 using NORBETRA.Configurator.LoadSettings;
 using NORBETRA.Configurator.Logging;
+using NORBETRA.Configurator.Properties;
 using NORBETRA.Configurator.Startup;
 using NORBETRA.Configurator.Startup.Commands;
 using SerialPortWrapper;
@@ -85,14 +93,36 @@ namespace NORBETRA.Configurator.Tests
         }
 
         [Fact]
-        public void LocalisationDictionariesAreRegisteredFromTheBrandTexts()
+        public void LocalisationDictionariesAreRegisteredFromTheBrandTextsAndTheSavedLanguageIsApplied()
         {
             var startUp = new StartUp(new ApplyBrand { PresetsSettingsPath = Directory.CreateTempSubdirectory().FullName });
             var paths = typeof(StartUp).GetMethod("LocalizationsPaths", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(startUp, null);
-            typeof(StartUp).GetMethod("SetCulture", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(startUp, new[] { paths });
+            CultureInfo culture = CultureInfo.CurrentUICulture;
+            Settings.Default.Locale = "en-GB";
+            try
+            {
+                typeof(StartUp).GetMethod("SetCulture", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(startUp, new[] { paths });
+                Assert.Equal("en-GB", CultureInfo.CurrentUICulture.Name);
+            }
+            finally
+            {
+                Settings.Default.Reload();
+                CultureInfo.CurrentUICulture = CultureInfo.DefaultThreadCurrentUICulture = culture;
+            }
 
             Assert.Equal("Device name", LanguageDictionary.Current.Translate("status.device_name"));
         }
+
+        [Fact]
+        public void TheLoadOnStartPanelOffersOnlyStoredLoadTypes()
+        {
+            XNamespace x = "http://schemas.microsoft.com/winfx/2006/xaml";
+            var view = XDocument.Load(Path.Combine(Path.GetDirectoryName(SourceFile()), "..", "src", "FloatingComponents", "FloatingComponentView.xaml"));
+            var offered = view.Descendants().Single(e => (string)e.Attribute(x + "Key") == "LoadTypes").Elements().Select(e => Enum.Parse<LoadType>(e.Value));
+            Assert.Equal(new[] { LoadType.LoadDefaults, LoadType.LoadFromDevice, LoadType.LoadFromFile }, offered);
+        }
+
+        private static string SourceFile([CallerFilePath] string path = null) => path;
 
         [Fact]
         public void OpenConfigurationFileSelectsTheMatchingOfflineConfiguration()
@@ -120,6 +150,67 @@ namespace NORBETRA.Configurator.Tests
             open.OpenConfigurationFile(unknownVersion, TestDevice.CurrentDevice);
             Assert.Contains("9.9.9", failures.Last());
             Messenger.Instance.UnSubscribe<MessageNotificationEventArgs>(failures);
+        }
+
+        [Fact]
+        public async Task ASettingsFileOpenedOffTheUiThreadChangesTheModeOnIt()
+        {
+            TestDevice.Plug(false);
+            var cfg = Path.Combine(Directory.CreateTempSubdirectory().FullName, "a.cfg");
+            File.WriteAllText(cfg, "HwVersion:NB920;Version:1.0.0;SpecId:1;");
+            var raisedOn = new List<Thread>();
+            TestDevice.CurrentDevice.PropertyChanged += (s, e) => raisedOn.Add(Thread.CurrentThread);
+            using var ui = new UiThread();
+            ui.Send(_ => Messenger.Initialize(null), null);
+            try
+            {
+                // As MainWindowViewModel.OnLoad opens the file given at start.
+                await Task.Run(() => new OpenConfiguration(TestDevice.Provider).OpenConfigurationFile(cfg, TestDevice.CurrentDevice));
+            }
+            finally
+            {
+                await Task.Run(() => Messenger.Initialize(null));
+            }
+
+            Assert.Equal(ConfigurationType.Offline, TestDevice.CurrentDevice.ConfigurationType);
+            Assert.NotEmpty(raisedOn);
+            Assert.All(raisedOn, t => Assert.Same(ui.Thread, t));
+        }
+
+        /// <summary>A UI thread: runs what is sent to it, one at a time.</summary>
+        private sealed class UiThread : SynchronizationContext, IDisposable
+        {
+            private readonly BlockingCollection<Action> _work = new BlockingCollection<Action>();
+
+            public UiThread()
+            {
+                Thread = new Thread(() =>
+                {
+                    SetSynchronizationContext(this);
+                    foreach (Action action in _work.GetConsumingEnumerable())
+                    {
+                        action();
+                    }
+                });
+                Thread.Start();
+            }
+
+            public Thread Thread { get; }
+
+            public override void Send(SendOrPostCallback callback, object state)
+            {
+                using var done = new ManualResetEventSlim();
+                ExceptionDispatchInfo error = null;
+                _work.Add(() =>
+                {
+                    try { callback(state); } catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
+                    done.Set();
+                });
+                done.Wait();
+                error?.Throw();
+            }
+
+            public void Dispose() => _work.CompleteAdding();
         }
 
         private static Guid CurrentIdentity() =>

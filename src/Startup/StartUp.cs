@@ -81,6 +81,11 @@ namespace NORBETRA.Configurator.Startup
 
                 }
             }
+            // The language chosen in the language panel is the one the texts follow.
+            if (!string.IsNullOrEmpty(Properties.Settings.Default.Locale))
+            {
+                CultureInfo.CurrentUICulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.GetCultureInfo(Properties.Settings.Default.Locale);
+            }
         }
 
         private IEnumerable<string> LocalizationsPaths()

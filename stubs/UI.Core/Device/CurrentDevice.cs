@@ -5,6 +5,7 @@ using System.Runtime.CompilerServices;
 using Configuration.Generator;
 using SerialPortWrapper;
 using UI.Core.Conventions;
+using UI.Core.EventMessenger;
 using UI.Core.Helpers.Enums;
 
 namespace UI.Core.Device
@@ -134,18 +135,30 @@ namespace UI.Core.Device
             ProtocolVersion = version.Length > 1 ? new Version(version[0], version[1]) : new Version(0, version[0]);
         }
 
-        public void SetConfigurationTypeOnline() => ConfigurationType = ConfigurationType.Online;
+        public void SetConfigurationTypeOnline() => SetConfigurationType(ConfigurationType.Online);
 
-        public void SetConfigurationTypeOffline() => ConfigurationType = ConfigurationType.Offline;
+        public void SetConfigurationTypeOffline() => SetConfigurationType(ConfigurationType.Offline);
 
+        /// <summary>Raises no change when the type stays: the wizard's disconnect, run on NotSet, sets NotSet again.</summary>
         public void SetConfigurationTypeNotSet() => ConfigurationType = ConfigurationType.NotSet;
+
+        /// <summary>Raises the change even when the type stays: the wizard reopens the configuration so after a reconnect.</summary>
+        private void SetConfigurationType(ConfigurationType type)
+        {
+            _configurationType = type;
+            Raise(nameof(ConfigurationType));
+        }
 
         private void Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
         {
             if (Equals(field, value))
                 return;
             field = value;
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            Raise(propertyName);
         }
+
+        /// <summary>Changes reach their handlers on the UI thread, as the messenger's messages do: the menu they rebuild is bound.</summary>
+        private void Raise(string propertyName) =>
+            Messenger.Instance.OnUiThread(() => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName)));
     }
 }

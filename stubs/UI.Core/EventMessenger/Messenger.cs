@@ -74,15 +74,20 @@ namespace UI.Core.EventMessenger
             List<Subscription> targets;
             lock (_subscriptions)
                 targets = _subscriptions.Where(s => s.MessageType.IsInstanceOfType(message)).ToList();
-            void Deliver(object state)
+            OnUiThread(() =>
             {
                 foreach (Subscription subscription in targets)
                     subscription.Handler(message);
-            }
+            });
+        }
+
+        /// <summary>Runs the action synchronously on the thread captured at Initialize; before Initialize, or on that thread, at once.</summary>
+        internal void OnUiThread(Action action)
+        {
             if (_context != null && SynchronizationContext.Current != _context)
-                _context.Send(Deliver, null);
+                _context.Send(_ => action(), null);
             else
-                Deliver(null);
+                action();
         }
     }
 }
