@@ -224,6 +224,7 @@ namespace NORBETRA.Configurator
             {
                 CurrentViewModel = ConfiguratorWizardViewModel;
             };
+            ConnectedDeviceStatusViewModel.ScanRunning = false;
             CurrentViewModel = FirmwareUpdateViewModel;
             // The generated configuration is cleared after the firmware screen is already showing.
             CleanConfiguration();
@@ -252,6 +253,7 @@ namespace NORBETRA.Configurator
             ConfiguratorWizardViewModel.ConfiguratorWizardModel.ConnectedDevices.FirstOrDefault(x => x.Port == _currentDevice.Port)?.ResetSpecId();
             ConfiguratorWizardViewModel.ConfiguratorWizardModel.UpdateConnectedDevices();
             RebootViewModel.RebootWithoutCommand = true;
+            ConnectedDeviceStatusViewModel.ScanRunning = false;
             CurrentViewModel = RebootViewModel;
         }
 
@@ -263,6 +265,7 @@ namespace NORBETRA.Configurator
                     // Tells the reboot screen whether the device has a keyword.
                     RebootViewModel.KeywordIsSet = !string.IsNullOrEmpty(_currentDevice.Keyword);
                     RebootViewModel.RebootWithoutCommand = false;
+                    ConnectedDeviceStatusViewModel.ScanRunning = false;
                     CurrentViewModel = RebootViewModel;
                     break;
 
@@ -272,6 +275,7 @@ namespace NORBETRA.Configurator
 
                 case DeviceRebootState.Completed:
                     MenuViewModel.SelectFirstVisibleItem();
+                    ConnectedDeviceStatusViewModel.InfiniteScan(System.Threading.CancellationToken.None);
                     break;
 
                 case DeviceRebootState.Failed:

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -15,6 +16,7 @@ using NORBETRA.Configurator.LoadSettings;
 using NORBETRA.Configurator.MenuBottom;
 using NORBETRA.Configurator.Notification;
 using NORBETRA.Configurator.Reboot;
+using NORBETRA.Configurator.Tooltip.CustomControl;
 using UI.Core;
 using UI.Core.Communication.Events;
 using UI.Core.Communication.Events.FileDownload;
@@ -23,6 +25,7 @@ using UI.Core.Device.Simulation;
 using UI.Core.EventMessenger;
 using UI.Core.Factory;
 using UI.Core.Helpers.Enums;
+using UI.Core.Localization;
 using Unity;
 using Xunit;
 
@@ -319,6 +322,11 @@ namespace NORBETRA.Configurator.Tests
             Assert.Equal(FloatingComponentType.None, panels.CurrentComponent);
             Assert.True(menu.ShowSettingsIcon);
             Assert.False(menu.ShowLanguageIcon);
+
+            // The wizard's reconnects (after a firmware update or a reboot) set Online again: it is raised again.
+            menu.ShowInfo.Execute(null);
+            TestDevice.CurrentDevice.SetConfigurationTypeOnline();
+            Assert.Equal(FloatingComponentType.None, panels.CurrentComponent);
             Messenger.Instance.UnSubscribe<FloatingViewChangeEvent>(typeof(FloatingComponentViewModel));
         }
 
@@ -359,6 +367,20 @@ namespace NORBETRA.Configurator.Tests
             Messenger.Instance.UnSubscribe<CommandExecutionNotificationEventArgs>(key);
             Messenger.Instance.UnSubscribe<HideNotificationEventArgs>(key);
             Messenger.Instance.UnSubscribe<CaptureChunkEventArgs>(key);
+            Messenger.Instance.UnSubscribe<ToolTipEventArgs>(key);
+        }
+
+        [Fact]
+        public void F1OnATooltipShowsItsHelp()
+        {
+            var texts = new XmlLanguageDictionary(CultureInfo.GetCultureInfo("en-US"), "Brand.Localization.Texts.en-US.xml", true);
+
+            Messenger.Instance.Send(new ToolTipEventArgs(texts.Translate<ToolTipObject>("tooltip.113", null, null).HelpObject));
+
+            Assert.True(_overlay.NotificationModel.Visible);
+            Assert.Equal(NotificationType.Info, _overlay.NotificationModel.NotificationType);
+            Assert.Equal("Codec", _overlay.NotificationModel.Header);
+            Assert.StartsWith("Codec 8 extended", _overlay.NotificationModel.InfoMessage);
         }
 
         [Fact]

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Threading.Tasks;
 using Configuration.Generator.Shared.XmlModels;
 using Jalterex.WPF.Base;
@@ -11,7 +13,9 @@ using NORBETRA.Configurator.ConnectedDeviceStatus;
 using NORBETRA.Configurator.Geofencing;
 using NORBETRA.Configurator.IO;
 using NORBETRA.Configurator.Menu;
+using NORBETRA.Configurator.Reboot;
 using UI.Core;
+using UI.Core.Communication.Events;
 using UI.Core.Communication.Events.Notification;
 using UI.Core.Controls;
 using UI.Core.Conventions;
@@ -210,6 +214,39 @@ namespace NORBETRA.Configurator.Tests
             Assert.Equal("90", device.Parameters[114]);
             Assert.Equal(ConfigurationType.NotSet, TestDevice.CurrentDevice.ConfigurationType);
             Assert.Equal(2, _prompts.Count);
+        }
+
+        [Fact]
+        public async Task TheConnectionWatchdogPausesForARebootAndPollsAgainOnceItCompletes()
+        {
+            SimulatedDevice device = TestDevice.Plug();
+            await TestDevice.ConnectAsync();
+            var status = new ConnectedDeviceStatusViewModel();
+            var reboot = new RebootViewModel();
+            ViewModelLocator locator = TestDevice.RegisterLocator((nameof(ViewModelLocator.ConnectedDeviceStatusViewModel), status), (nameof(ViewModelLocator.RebootViewModel), reboot), (nameof(ViewModelLocator.MenuViewModel), new MenuViewModel()));
+            // The reboot screen is shown already, so the test reboots the device itself.
+            typeof(ViewModelLocator).GetField("_currentViewModel", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(locator, reboot);
+            typeof(ViewModelLocator).GetField("_currentDevice", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(locator, TestDevice.CurrentDevice);
+            MethodInfo rebootState = typeof(ViewModelLocator).GetMethod("Instance_OnRebootDevice", BindingFlags.Instance | BindingFlags.NonPublic);
+            var failures = new List<string>();
+            Messenger.Instance.Subscribe<MessageNotificationEventArgs>(failures, m => failures.Add(m.Message));
+            try
+            {
+                Task scan = status.InfiniteScan(CancellationToken.None);
+                rebootState.Invoke(locator, new object[] { null, new RebootEventArgs(DeviceRebootState.Starting) });
+                device.Reboot();
+                Assert.Same(scan, await Task.WhenAny(scan, Task.Delay(9000)));
+                Assert.Empty(failures);
+
+                await TestDevice.Executor.OnConnectAsyncCommand(CancellationToken.None, false);
+                rebootState.Invoke(locator, new object[] { null, new RebootEventArgs(DeviceRebootState.Completed) });
+                Assert.True(status.ScanRunning);
+            }
+            finally
+            {
+                status.ScanRunning = false;
+                Messenger.Instance.UnSubscribe<MessageNotificationEventArgs>(failures);
+            }
         }
 
         [Fact]

@@ -1111,6 +1111,8 @@ namespace NORBETRA.Configurator.ConfiguratorWizard
                     return;
                 }
 
+                // The watchdog would report the lost link over the reconnect prompt.
+                ResourceLocator.Find<ViewModelLocator>(nameof(ViewModelLocator), false).ConnectedDeviceStatusViewModel.ScanRunning = false;
                 if (await CanReconnect(portName))
                 {
                     // Marks this as a reconnect so TryLockPort keeps the lock from the first

@@ -24,6 +24,7 @@ namespace NORBETRA.Configurator.ConnectedDeviceStatus
         private readonly CurrentDevice _currentDevice;
         private readonly ICommunication _commandExecutor;
         private bool _extendedStatusData;
+        private int _scan;
 
         public AsyncCommand DisconnectAsyncCommand { get; private set; }
         /// <summary>
@@ -110,9 +111,11 @@ namespace NORBETRA.Configurator.ConnectedDeviceStatus
         public async Task InfiniteScan(CancellationToken cancellationToken)
         {
             ScanRunning = true;
+            // A later start takes over from this loop, so one loop polls at a time.
+            int scan = ++_scan;
             while (!cancellationToken.IsCancellationRequested)
             {
-                if (!ScanRunning)
+                if (!ScanRunning || scan != _scan)
                 {
                     break;
                 }

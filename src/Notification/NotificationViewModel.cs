@@ -14,6 +14,7 @@ using UI.Core.Events;
 using UI.Core.Helpers.Enums;
 using UI.Core.Helpers.Extensions;
 using UI.Core.Communication.Events;
+using NORBETRA.Configurator.Tooltip.CustomControl;
 
 namespace NORBETRA.Configurator.Notification
 {
@@ -103,6 +104,7 @@ namespace NORBETRA.Configurator.Notification
             Messenger.Instance.Subscribe<CertificateUploadingChunkEventArgs>(GetType(), OnCertificatesUploadingCaptureChunk);
             Messenger.Instance.Subscribe<CertificateUploadingFileEventArgs>(GetType(), OnCertificatesUploadingCaptureFile);
             Messenger.Instance.Subscribe<DeleteFileEventArgs>(GetType(), OnDeleteFile);
+            Messenger.Instance.Subscribe<ToolTipEventArgs>(GetType(), OnToolTipHelp);
 
             // Paste errors from the shared provider are shown as an ordinary Failure notice.
             PasteExceptionProvider.OnPasteException += OnPasteException;
@@ -304,6 +306,16 @@ namespace NORBETRA.Configurator.Notification
                 NotificationModel.CertificateUploadingTotalFiles = x.TotalFiles;
                 NotificationModel.CertificateUploadingCurrentFilePercentage = (int)((x.CurrentFile * 100d) / x.TotalFiles);
             });
+        }
+
+        /// <summary>F1 on an open tooltip shows its help as an information message.</summary>
+        private void OnToolTipHelp(ToolTipEventArgs args)
+        {
+            NotificationModel.Reset();
+            NotificationModel.Visible = true;
+            NotificationModel.NotificationType = NotificationType.Info;
+            NotificationModel.Header = args.HelpObject.Header;
+            NotificationModel.InfoMessage = args.HelpObject.Body;
         }
 
         private void OnDeleteFile(DeleteFileEventArgs args)

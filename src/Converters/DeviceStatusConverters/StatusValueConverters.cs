@@ -165,4 +165,16 @@ namespace NORBETRA.Configurator.Converters.DeviceStatusConverters
             throw new NotSupportedException();
         }
     }
+
+    /// <summary>A status tooltip key as the user reads it; no tooltip when it has no text.</summary>
+    public class StatusToolTipConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture) =>
+            LanguageDictionary.Current.Translate((string)value);
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
 }
