@@ -128,13 +128,17 @@ namespace NORBETRA.Configurator.Tests
         public async Task SaveToDeviceWritesChangesThenHasNothingToSave()
         {
             SimulatedDevice device = await Connect();
+            // Like the README's device, it lists only some of its configuration's parameters.
+            device.Parameters.Remove(113);
             var commands = new CommandViewModel();
             await commands.ReadConfigurationAsyncCommand.ExecuteAsync(null);
             ShowPage(new Page());
+            PropertyVault.Default.UpdateProperty(113, 2);
             PropertyVault.Default.UpdateProperty(114, 90);
 
             await commands.StoreConfigurationAsyncCommand.ExecuteAsync(null);
 
+            Assert.Equal("2", device.Parameters[113]);
             Assert.Equal("90", device.Parameters[114]);
             Assert.Empty(PropertyVault.Default.ResolveChanges().Value);
 

@@ -204,6 +204,7 @@ namespace NORBETRA.Configurator.Tests
             await page.SetKeywordAsyncCommand.ExecuteAsync(null);
 
             Assert.Equal("abcd12", _device.Keyword);
+            Assert.Equal("abcd12", TestDevice.CurrentDevice.Keyword);
             Assert.True(keyword.ShowSuccess);
             Assert.Equal("Keyword set", keyword.Message);
             Assert.True(keyword.IsSecured);
@@ -225,6 +226,7 @@ namespace NORBETRA.Configurator.Tests
             Assert.True(page.ChangeKeywordAsyncCommand.CanExecute(null));
             await page.ChangeKeywordAsyncCommand.ExecuteAsync(null);
             Assert.Equal("efgh5", _device.Keyword);
+            Assert.Equal("efgh5", TestDevice.CurrentDevice.Keyword);
             Assert.Equal("Keyword changed", keyword.Message);
 
             keyword.ChangeOldKeyword = "abcd";
@@ -240,6 +242,7 @@ namespace NORBETRA.Configurator.Tests
         {
             _device.Keyword = "abcd";
             Assert.True((await TestDevice.Executor.EnterKeyword("abcd", CancellationToken.None)).Value.ResultSuccess);
+            TestDevice.CurrentDevice.Keyword = "abcd";
             var page = ShowPage();
 
             page.KeywordModel.RemoveKeyword = "wxyz";
@@ -250,6 +253,7 @@ namespace NORBETRA.Configurator.Tests
             page.KeywordModel.RemoveKeyword = "abcd";
             await page.RemoveKeywordAsyncCommand.ExecuteAsync(null);
             Assert.Null(_device.Keyword);
+            Assert.Null(TestDevice.CurrentDevice.Keyword);
             Assert.Equal("Keyword removed", page.KeywordModel.Message);
             Assert.False(page.KeywordModel.IsSecured);
         }
@@ -318,12 +322,12 @@ namespace NORBETRA.Configurator.Tests
             page.IccidActivationCode = "123456";
             Assert.True(page.BindIccidAsyncCommand.CanExecute(null));
             await page.BindIccidAsyncCommand.ExecuteAsync(null);
-            Assert.Equal(IccidBindStatus.Enabled, _device.IccidBindStatus);
+            Assert.Equal(IccidBindStatus.Bind, _device.IccidBindStatus);
             Assert.Equal(IccidBindStatus.Enabled, TestDevice.CurrentDevice.IccidBindStatus);
 
             page.IccidActivationCode = "123456";
             await page.UnbindIccidAsyncCommand.ExecuteAsync(null);
-            Assert.Equal(IccidBindStatus.Disabled, _device.IccidBindStatus);
+            Assert.Equal(IccidBindStatus.NotInitialized, _device.IccidBindStatus);
             Assert.Equal(IccidBindStatus.Disabled, TestDevice.CurrentDevice.IccidBindStatus);
         }
 

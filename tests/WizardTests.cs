@@ -1,14 +1,23 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
+using Configuration.Generator;
 using Jalterex.Functional;
+using NORBETRA.Configurator.ConfiguratorWizard;
 using NORBETRA.Configurator.ConfiguratorWizard.Actions;
 using NORBETRA.Configurator.ConnectedDeviceStatus;
 using NORBETRA.Configurator.Utils;
 using SerialPortWrapper;
 using UI.Core.Communication.Events.Notification;
+using UI.Core.Communication.Responses.AdvancedResponses;
+using UI.Core.Conventions;
+using UI.Core.Device;
 using UI.Core.Device.Simulation;
 using UI.Core.DiscoveringServices.Events;
 using UI.Core.EventMessenger;
@@ -19,8 +28,9 @@ namespace NORBETRA.Configurator.Tests
 {
     /// <summary>
     /// The home wizard. ConfiguratorWizardViewModel can't be built here (its model creates WPF
-    /// collection views), so these tests cover the connection watchdog, the ICCID unlock helper the
-    /// wizard calls, the catalogue filters' debounce and the messenger rule it rests on.
+    /// collection views), so its methods that touch no WPF type run on a wizard made without its
+    /// constructor; besides, the connection watchdog, the ICCID unlock helper the wizard calls, the
+    /// catalogue filters' debounce and the messenger rule it rests on.
     /// </summary>
     public class WizardTests
     {
@@ -36,8 +46,48 @@ namespace NORBETRA.Configurator.Tests
             return device;
         }
 
+        /// <summary>The wizard's model as far as it loads here (its constructor makes WPF collection views): its device and catalogue lists.</summary>
+        private static ConfiguratorWizardModel Model()
+        {
+            var model = (ConfiguratorWizardModel)RuntimeHelpers.GetUninitializedObject(typeof(ConfiguratorWizardModel));
+            model.ConnectedDevices = new ObservableCollection<ConnectedDevice>();
+            foreach (string list in new[] { nameof(model.SelectedOfflineConfigurations), nameof(model.SelectedOfflineSpecIdConfigurations) })
+                TestDevice.Set(model, list, new ObservableCollection<ExistingConfigurationVersion>());
+            TestDevice.Set(model, nameof(model.OfflineConfigurations), new ObservableCollection<OfflineConfigurationGroup>
+            {
+                new OfflineConfigurationGroup("NORBETRA920", string.Empty, TestDevice.Provider.ExistingConfigurationVersions)
+            });
+            return model;
+        }
+
+        /// <summary>The wizard, made without its constructor, on the plugged device: its current device, command executor, configuration provider and model.</summary>
+        private static ConfiguratorWizardViewModel Wizard()
+        {
+            var wizard = (ConfiguratorWizardViewModel)RuntimeHelpers.GetUninitializedObject(typeof(ConfiguratorWizardViewModel));
+            wizard.ConfiguratorWizardModel = Model();
+            foreach (var (field, value) in new (string, object)[] { ("_currentDevice", TestDevice.CurrentDevice), ("_commandExecutor", TestDevice.Executor), ("_configurationProvider", TestDevice.Provider) })
+                typeof(ConfiguratorWizardViewModel).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(wizard, value);
+            return wizard;
+        }
+
+        private static object Call(object target, string method, params object[] args) =>
+            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
+
+        /// <summary>The wizard's ICCID check as its connect runs it (a refusal closes the session); true when the connect goes on.</summary>
+        private static async Task<bool> ConnectCheck(ConfiguratorWizardViewModel wizard)
+        {
+            bool goesOn = false;
+            Func<Task> success = () => Task.FromResult(goesOn = true);
+            Func<Task> failure = () => TestDevice.Executor.OnDisconnectAsyncCommand(CancellationToken.None);
+            await (Task)Call(wizard, "AskToUnlockIccidIfNeeded", true, success, failure, CancellationToken.None);
+            return goesOn;
+        }
+
         /// <summary>Runs AskToUnlock, answering the activation-code prompt as the notification overlay would (null = cancel).</summary>
-        private static async Task<(Result<bool> Result, List<NotificationEventArgs> Notices)> AskToUnlock(string answer)
+        private static Task<(Result<bool> Result, List<NotificationEventArgs> Notices)> AskToUnlock(string answer) =>
+            Answering(answer, () => IccidBindingHelper.AskToUnlock(CancellationToken.None));
+
+        private static async Task<(T Result, List<NotificationEventArgs> Notices)> Answering<T>(string answer, Func<Task<T>> run)
         {
             var overlay = new object();
             var notices = new List<NotificationEventArgs>();
@@ -54,7 +104,7 @@ namespace NORBETRA.Configurator.Tests
             });
             try
             {
-                return (await IccidBindingHelper.AskToUnlock(CancellationToken.None), notices);
+                return (await run(), notices);
             }
             finally
             {
@@ -75,9 +125,60 @@ namespace NORBETRA.Configurator.Tests
             var right = await AskToUnlock(ActivationCode);
             Assert.True(right.Result.IsSuccess);
             Assert.True(right.Result.Value);
-            Assert.Equal(IccidBindStatus.Disabled, device.IccidBindStatus);
+            Assert.Equal(IccidBindStatus.NotInitialized, device.IccidBindStatus);
             Assert.Contains(right.Notices, n => n.NotificationType == NotificationType.Processing);
             Assert.Contains(right.Notices, n => n is HideNotificationEventArgs);
+        }
+
+        [Fact]
+        public async Task WizardAsksIccidCodeOnlyWhileLockedAndRefusalClosesSession()
+        {
+            SimulatedDevice device = await ConnectIccidLockedDevice();
+            var wizard = Wizard();
+            device.Statuses[784] = new StatusData((ulong)StatusProtocolFeatures.IccidBindingSupported);
+
+            // The code prompt cancelled: the session is closed, so a later unplug has no connection to report.
+            Assert.False((await Answering(null, () => ConnectCheck(wizard))).Result);
+            Assert.False(TestDevice.CurrentDevice.Connected);
+
+            Assert.True((await Answering(ActivationCode, () => ConnectCheck(wizard))).Result);
+
+            // Unlocked, and then bound to its SIM, the device reconnects with no code asked (a prompt here is cancelled).
+            Assert.True((await Answering(null, () => ConnectCheck(wizard))).Result);
+            await TestDevice.Executor.BindIccid(ActivationCode, CancellationToken.None);
+            Assert.True((await Answering(null, () => ConnectCheck(wizard))).Result);
+            Assert.Equal(IccidBindStatus.Bind, TestDevice.CurrentDevice.IccidBindStatus);
+        }
+
+        [Fact]
+        public void CatalogueFilterCountsEachTermOnce()
+        {
+            ConfiguratorWizardModel model = Model();
+            string[] Shown(string filter)
+            {
+                typeof(ConfiguratorWizardModel).GetField("_configurationsFilter", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(model, filter);
+                return TestDevice.Provider.ExistingConfigurationVersions.Where(v => (bool)Call(model, "OnFilterSelectedConfigurations", v)).Select(v => v.Title).ToArray();
+            }
+
+            Assert.Equal(new[] { "NORBETRA920 1.0.0 Fleet" }, Shown("Fleet"));
+            Assert.Equal(new[] { "NORBETRA920 1.0.0", "NORBETRA920 1.0.0 Fleet" }, Shown("1.0"));
+            Assert.Equal(new[] { "NORBETRA920 1.0.0 Fleet" }, Shown("1.0 Fleet"));
+        }
+
+        [Fact]
+        public async Task OfflineListMarksVersionOnlyWhileItsDeviceIsAttached()
+        {
+            TestDevice.Plug();
+            var wizard = Wizard();
+            ConfiguratorWizardModel model = wizard.ConfiguratorWizardModel;
+
+            await (Task)Call(wizard, "HandlePortArrival", new PortChangedEventArgs(TestDevice.Port, ConnectionType.Com, PortState.Arrived));
+            await wizard.OnSetOfflineView("NORBETRA920", CancellationToken.None);
+            Assert.True(model.SelectedOfflineConfigurations[1].IsConnected);
+
+            await (Task)Call(wizard, "HandlePortRemoval", new PortChangedEventArgs(TestDevice.Port, ConnectionType.Com, PortState.Removed));
+            await wizard.OnSetOfflineView("NORBETRA920", CancellationToken.None);
+            Assert.DoesNotContain(TestDevice.Provider.ExistingConfigurationVersions, v => v.IsConnected);
         }
 
         [Fact]

@@ -237,9 +237,9 @@ namespace NORBETRA.Configurator.ConfiguratorWizard
 
         /// <summary>
         /// Every space-separated term has to match. A term can match the software version prefix,
-        /// the key name prefix (case-sensitive) or the start of any title word. A term that matches
-        /// in several places raises the score more than once, so the score is compared with the
-        /// term count rather than checked per term.
+        /// the key name prefix (case-sensitive) or the start of any title word. A term raises the
+        /// score once, however many places it matches, so the score reaches the term count only
+        /// when every term matches.
         /// </summary>
         private bool OnFilterSelectedConfigurations(object obj)
         {
@@ -266,6 +266,7 @@ namespace NORBETRA.Configurator.ConfiguratorWizard
                     StringComparison.InvariantCultureIgnoreCase))
                 {
                     score++;
+                    continue;
                 }
 
                 if (configuration.Key?.Name != null)
@@ -273,6 +274,7 @@ namespace NORBETRA.Configurator.ConfiguratorWizard
                     if (configuration.Key.Name.StartsWith(criteriaOnly))
                     {
                         score++;
+                        continue;
                     }
                 }
 

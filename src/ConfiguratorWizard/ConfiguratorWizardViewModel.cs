@@ -500,6 +500,12 @@ namespace NORBETRA.Configurator.ConfiguratorWizard
                 .SelectMany(x => x.OfflineCollection)
                 .OrderByDescending(x => Version.Parse(x.SoftwareVersion));
 
+            // Marks from an earlier visit are cleared first, so a pulled device's version loses its mark.
+            foreach (ExistingConfigurationVersion version in offlineConfigurations)
+            {
+                version.IsConnected = false;
+            }
+
             foreach (ConnectedDevice connectedDevice in ConfiguratorWizardModel.ConnectedDevices)
             {
                 // A version is marked connected when its software version, FM type and Key all

@@ -89,6 +89,7 @@ namespace UI.Core
             {
                 Device.Connected = false;
                 Device.Authorized = false;
+                CurrentDevice.Connected = false;
             }
             return Result.Ok();
         }
@@ -168,6 +169,7 @@ namespace UI.Core
             {
                 Device.Keyword = keyword;
                 Device.Authorized = true;
+                CurrentDevice.Keyword = keyword;
             }
             return Result.Ok(KeywordState(accepted));
         }
@@ -182,6 +184,7 @@ namespace UI.Core
             {
                 Device.Keyword = newKeyword;
                 Device.Authorized = true;
+                CurrentDevice.Keyword = newKeyword;
             }
             return Result.Ok(KeywordState(accepted));
         }
@@ -192,7 +195,10 @@ namespace UI.Core
                 return Result.Fail<KeywordInfo>(NotConnectedError);
             bool accepted = Device.Secured && Authorized;
             if (accepted)
+            {
                 Device.Keyword = null;
+                CurrentDevice.Keyword = null;
+            }
             return Result.Ok(KeywordState(accepted));
         }
 
@@ -220,7 +226,7 @@ namespace UI.Core
                 return Result.Fail<AdvancedResponse>(NotConnectedError);
             bool accepted = string.Equals(activationCode, Device.IccidActivationCode, StringComparison.Ordinal);
             if (accepted)
-                Device.IccidBindStatus = IccidBindStatus.Enabled;
+                Device.IccidBindStatus = IccidBindStatus.Bind;
             return Result.Ok(new AdvancedResponse(accepted));
         }
 
@@ -231,7 +237,7 @@ namespace UI.Core
                 return Result.Fail<AdvancedResponse>(NotConnectedError);
             bool accepted = string.Equals(activationCode, Device.IccidActivationCode, StringComparison.Ordinal);
             if (accepted)
-                Device.IccidBindStatus = IccidBindStatus.Disabled;
+                Device.IccidBindStatus = IccidBindStatus.NotInitialized;
             return Result.Ok(new AdvancedResponse(accepted));
         }
 
@@ -245,14 +251,17 @@ namespace UI.Core
             return Result.Ok(Device.Parameters.ToDictionary(x => x.Key, x => (object)x.Value));
         }
 
-        /// <summary>Writes the changed values (id to value); the device takes none of them if it lacks one of the parameters.</summary>
+        /// <summary>
+        /// Writes the changed values (id to value). The device holds every parameter of its configuration (the property store's),
+        /// listed in its description or not; it takes none of the values if one is for a parameter it lacks.
+        /// </summary>
         public async Task<Result> OnStoreConfigurationAsyncCommand(Dictionary<int, object> changes, CancellationToken cancellationToken)
         {
             if (!SessionOpen)
                 return Result.Fail(NotConnectedError);
             if (!Authorized)
                 return Result.Fail(NotAuthorizedError);
-            int[] unknown = changes.Keys.Where(id => !Device.Parameters.ContainsKey(id)).ToArray();
+            int[] unknown = changes.Keys.Where(id => !Device.Parameters.ContainsKey(id) && !PropertyVault.Default.Properties.ContainsKey(id)).ToArray();
             if (unknown.Length > 0)
                 return Result.Fail($"Device has no parameter {string.Join(", ", unknown)}");
             foreach (KeyValuePair<int, object> change in changes)
