@@ -69,7 +69,7 @@ namespace NORBETRA.Configurator
         {
             // log4net reads its configuration from an embedded resource, not from the config file
             // next to the executable.
-            var configStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("NORBETRA.Configurator.App.config");
+            using var configStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("NORBETRA.Configurator.App.config");
             XmlConfigurator.Configure(configStream);
         }
 

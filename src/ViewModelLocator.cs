@@ -316,7 +316,7 @@ namespace NORBETRA.Configurator
                     {
                         ReGenerateConfiguration();
                         MenuViewModel.SelectFirstVisibleItem();
-                        CommandViewModel.LoadOfflineDefaultValues();
+                        await CommandViewModel.LoadOfflineDefaultValues();
                     }
                     else
                     {

@@ -314,6 +314,9 @@ namespace NORBETRA.Configurator.Tests
             await page.ScanAsyncCommand.ExecuteAsync(null);
             var found = page.Model.SelectedFoundBleDevice = page.Model.FoundBleDevices[0];
             await page.GetServicesAsyncCommand.ExecuteAsync(null);
+            // No service and characteristic chosen yet: nothing is written, not even the address.
+            page.CopyValuesToConnectionCommand.Execute(page.ContextMenu[0].SubMenus[0]);
+            Assert.Equal("", page.Model.Controls.FindControl(1300).Property.GetValue());
             found.SelectedBleService = found.BleServices[0];
             found.SelectedBleService.SelectedBleCharacteristic = found.SelectedBleService.Characteristics[1];
 

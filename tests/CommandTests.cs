@@ -301,7 +301,7 @@ namespace NORBETRA.Configurator.Tests
             TestDevice.CurrentDevice.Connected = false;
             panels.LoadFilePath = CfgFile("NB920", string.Empty);
             panels.LoadType = LoadType.LoadFromFile;
-            commands.LoadOfflineDefaultValues();
+            await commands.LoadOfflineDefaultValues();
             Assert.Equal(45, Convert.ToInt32(PropertyVault.Default.Properties[114].GetValue()));
 
             panels.LoadType = LoadType.LoadFromDevice;

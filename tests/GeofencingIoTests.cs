@@ -183,6 +183,7 @@ namespace NORBETRA.Configurator.Tests
             GeofencingViewModel page = ShownPage();
             Geozone zone = page.Model.Zones[4];
             zone.Radius.UpdateValue(900);
+            zone.IoDependencyControl.Items[1].IoProperty.UpdateValue(9);
             var prompts = new List<CallbackNotificationEventArgs>();
             var subscriber = new object();
             Messenger.Instance.Subscribe<CallbackNotificationEventArgs>(subscriber, prompts.Add);
@@ -199,6 +200,7 @@ namespace NORBETRA.Configurator.Tests
                 page.DeleteZoneCommand.Execute(zone.Id);
                 prompts[1].PositiveCallback(null);
                 Assert.Equal(5, Value(zone.Radius));
+                Assert.Equal(0, Value(zone.IoDependencyControl.Items[1].IoProperty));
             }
             finally
             {

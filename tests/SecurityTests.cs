@@ -235,6 +235,14 @@ namespace NORBETRA.Configurator.Tests
             Assert.Equal("efgh5", _device.Keyword);
             Assert.True(keyword.ShowError);
             Assert.Equal("Failed to change keyword", keyword.Message);
+
+            // New keyword first, each field validated as it changes (as WPF does): the old keyword
+            // clears the new one's "Old keyword is missing".
+            keyword.PropertyChanged += (s, e) => _ = keyword[e.PropertyName];
+            keyword.ChangeNewKeyword = "mnop";
+            Assert.False(page.ChangeKeywordAsyncCommand.CanExecute(null));
+            keyword.ChangeOldKeyword = "efgh5";
+            Assert.True(page.ChangeKeywordAsyncCommand.CanExecute(null));
         }
 
         [Fact]

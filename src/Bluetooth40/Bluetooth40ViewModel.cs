@@ -152,9 +152,10 @@ namespace NORBETRA.Configurator.Bluetooth40 {
 
 		private void OnCopyValuesToConnectionCommand(Bluetooth40ContextSubMenu sub) {
 			// Finds the owning connection by reference, so the submenu must come from the current
-			// ContextMenu; a stale one is ignored.
+			// ContextMenu; a stale one is ignored, and so is a copy before a device, its service and
+			// a characteristic are all selected.
 			Bluetooth40ContextMenu menu = ContextMenu.FirstOrDefault(x => x.SubMenus.Contains(sub));
-			if (menu == null) {
+			if (menu == null || Model.SelectedFoundBleDevice?.SelectedBleService?.SelectedBleCharacteristic == null) {
 				return;
 			}
 

@@ -145,9 +145,9 @@ namespace NORBETRA.Configurator.Command
         /// Offline startup: only the LoadFromFile setting does anything here; LoadDefaults and
         /// LoadFromDevice leave the vault as it is.
         /// </summary>
-        public void LoadOfflineDefaultValues()
+        public async Task LoadOfflineDefaultValues()
         {
-            _configurationProvider.Provide().OnSuccess(configuration =>
+            await _configurationProvider.Provide().OnSuccess(async configuration =>
                 {
                     var loadType = SettingsHelper.GetLoadType(configuration.Version, configuration.HwVersion, configuration.SpecId);
                     // On first use for this version, hardware and spec combination, the load
@@ -162,7 +162,7 @@ namespace NORBETRA.Configurator.Command
                     if (loadType == LoadType.LoadFromFile)
                     {
                         var installConfigurationPath = SettingsHelper.GetLoadFileName(configuration.Version, configuration.HwVersion, configuration.SpecId);
-                        OnReadConfigurationFromFileInternal(installConfigurationPath, CancellationToken.None);
+                        await OnReadConfigurationFromFileInternal(installConfigurationPath, CancellationToken.None);
                     }
                 }
             );
@@ -387,11 +387,11 @@ namespace NORBETRA.Configurator.Command
             }
 
             // Takes the text after the last dot. With no dot, LastIndexOf returns -1 and the whole
-            // path is used. Any extension other than an exact, case-sensitive "config" goes to the
+            // path is used. Any extension other than "config", in any letter case, goes to the
             // semicolon parser.
             var extension = filePath.Substring(filePath.LastIndexOf('.') + 1);
             
-            Result<ConfigurationPortation> portationResult = string.Equals(extension, "config", StringComparison.Ordinal) 
+            Result<ConfigurationPortation> portationResult = string.Equals(extension, "config", StringComparison.OrdinalIgnoreCase) 
                 ? FileStore.Instance.XmlDeserialize<ConfigurationPortation>(filePath, true) 
                 : FileStore.Instance.SemiColonSeparatedDeserialize(filePath, true);
             

@@ -563,6 +563,8 @@ namespace NORBETRA.Configurator.ConfiguratorWizard
                 return;
             }
 
+            // A lock this connect takes is given back when the connect stops short of a session.
+            bool portLockTaken = device.ConnectionType == ConnectionType.Com && !_isReconnectingAfterFlashing && !_isReconnecting;
             if (!TryLockPort(device))
                 return;
 
@@ -580,15 +582,20 @@ namespace NORBETRA.Configurator.ConfiguratorWizard
                 _log.ErrorFormat("Failed to update device info. {0}", res.Error);
 
                 Messenger.Instance.Send(MessageNotificationEventArgs.Failure($"Failed to update device info. {res.Error}"));
+                if (portLockTaken) Locks.Default.Release(device.Port);
 
                 return;
             }
 
             if (!TrySetConfiguration(device))
+            {
+                if (portLockTaken) Locks.Default.Release(device.Port);
                 return;
+            }
 
             if (!device.Supported)
             {
+                if (portLockTaken) Locks.Default.Release(device.Port);
                 _currentDevice.SetConfigurationTypeNotSet();
                 // Writes the field directly, so SetProperty is bypassed and no property change
                 // notification is raised for this.
@@ -607,6 +614,7 @@ namespace NORBETRA.Configurator.ConfiguratorWizard
                 if (keyword.IsFailure)
                 {
                     Messenger.Instance.Send(MessageNotificationEventArgs.Failure(LanguageDictionary.Current.Translate("messages.failed_to_connect_to_device", null, "Failed to connect")));
+                    if (portLockTaken) Locks.Default.Release(device.Port);
 
                     return;
                 }

@@ -301,6 +301,13 @@ namespace NORBETRA.Configurator.Geofencing
             {
                 Delay.ResetToDefault();
             }
+            if (IoDependencyControl != null)
+            {
+                foreach (var item in IoDependencyControl.Items)
+                {
+                    item.IoProperty.ResetToDefault();
+                }
+            }
             Zoom = false;
         }
     }

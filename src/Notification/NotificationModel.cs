@@ -292,9 +292,9 @@ namespace NORBETRA.Configurator.Notification
             ErrorMessage = string.Empty;
             InfoMessage = string.Empty;
 
-            // CancelCallback is not cleared here and keeps its previous value.
             PositiveCallback = null;
             NegativeCallback = null;
+            CancelCallback = null;
 
             Keyword = string.Empty;
             YesNoMessage = string.Empty;

@@ -45,8 +45,8 @@ namespace NORBETRA.Configurator.Security
         private string _removeKeyword;
 
         /// <summary>
-        /// Guard that stops the keyword field and its repeat field from re-validating each other
-        /// without end.
+        /// Guard that stops the keyword field and its repeat field, or the old and new keyword
+        /// fields, from re-validating each other without end.
         /// </summary>
         private bool _validationIsActive;
         
@@ -298,6 +298,16 @@ namespace NORBETRA.Configurator.Security
                         
                         ChangeOldKeywordValid = true;
 
+                        // A new keyword entered first still holds "Old keyword is missing", so it
+                        // is re-validated; the guard stops its re-validation of this field from
+                        // coming back here.
+                        if (!ChangeNewKeywordValid && !ValidationIsActive)
+                        {
+                            ValidationIsActive = true;
+                            OnPropertyChanged(nameof(ChangeNewKeyword));
+                            ValidationIsActive = false;
+                        }
+
                         Error = null;
                         
                         return Error;
@@ -334,8 +344,8 @@ namespace NORBETRA.Configurator.Security
                         }
 
                         // Re-validates the old keyword so its "New keyword is missing" message
-                        // clears now that a new keyword exists. No guard is needed because the
-                        // old-keyword branch raises no notification back.
+                        // clears now that a new keyword exists. The old-keyword branch raises this
+                        // field back at most once, behind the guard.
                         OnPropertyChanged(nameof(ChangeOldKeyword));
 
                         ChangeNewKeywordValid = true;

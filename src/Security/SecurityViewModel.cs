@@ -825,7 +825,7 @@ namespace NORBETRA.Configurator.Security
                         // cancelled here, the loop goes back to the while condition instead of
                         // throwing, and exits there.
                         await TaskEx.Delay(30 * 1000, cancellationToken)
-                            .ContinueWith((task) => Log.Info("Canceled during execution")).ConfigureAwait(false);
+                            .ContinueWith((task) => Log.Info("Canceled during execution"));
                         continue;
                     }
                     

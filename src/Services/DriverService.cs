@@ -169,7 +169,7 @@ namespace NORBETRA.Configurator.Services
             // check key provider for MediaTek
             foreach (var subKey in enumerableKeys)
             {
-                var driverKey = key.OpenSubKey(subKey);
+                using var driverKey = key.OpenSubKey(subKey);
 
                 // The first matching subkey wins. When the Provider value is missing, GetValue
                 // returns null and ToString throws. The caller's catch turns that into an empty

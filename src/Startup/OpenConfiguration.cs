@@ -29,11 +29,11 @@ namespace NORBETRA.Configurator.Startup
 
         public void OpenConfigurationFile(string filePath, CurrentDevice currentDevice)
         {
-            // The extension is compared case-sensitively: only ".config" is read as XML, and every
+            // The extension is compared in any letter case: only ".config" is read as XML, and every
             // other extension goes to the semicolon-separated reader. A path without a dot uses
             // the whole path as the extension.
             var deserializeResult = String.Equals(filePath.Substring(filePath.LastIndexOf('.') + 1), "config",
-            StringComparison.Ordinal)
+            StringComparison.OrdinalIgnoreCase)
             ? FileStore.Instance.XmlDeserialize<ConfigurationPortation>(filePath)
             : FileStore.Instance.SemiColonSeparatedDeserialize(filePath);
             
@@ -71,13 +71,18 @@ namespace NORBETRA.Configurator.Startup
             {
                 var query = _configurationProvider.SetCurrentConfigurationByIdentity(selectedConfiguration.Identity,
                     currentDevice.FwHwFeatures, currentDevice.HardwareInfo);
-                // If setting the current configuration fails, nothing is loaded and no message is
+                // If setting the current configuration fails, nothing is loaded and the error is
                 // shown.
                 if (query.IsSuccess)
                 {
                     currentDevice.InitializeOffline(query.Value);
                     currentDevice.SetConfigurationTypeOffline();
                     PropertyVault.Default.SetProperties(configurationPortation);
+                }
+                else
+                {
+                    Log.Error($"Failed to open configuration. {query.Error}");
+                    Messenger.Instance.Send(MessageNotificationEventArgs.Failure(query.Error));
                 }
             }
             else

@@ -45,7 +45,7 @@ namespace NORBETRA.Configurator.Utils
                     { 
                         Log.Error("Failed to retrieve ICCID bind status.", ex);
 
-                        var errorTranslationMessage = LanguageDictionary.Current.Translate("messages.failed_to_retrieve_iccid_bind_status", null, "Failed to retrieve ICCID bind status. " + ex.Message);
+                        var errorTranslationMessage = LanguageDictionary.Current.Translate("messages.failed_to_retrieve_iccid_bind_status", null, "Failed to retrieve ICCID bind status.");
 
                         return Result.Fail<IccidBindStatus>($"{errorTranslationMessage} {ex.Message}");
                     }

@@ -52,8 +52,8 @@ namespace NORBETRA.Configurator.AssignableSensors.CustomControl
                 if (_comboBoxElement != null)
                 {
                     _comboBoxElement.KeyUp += OnKeyUp;
-                    // Points the combo box at the current local list; a later change to Ids swaps
-                    // _localIds but does not reassign ItemsSource.
+                    // Points the combo box at the current local list; a later change to Ids points
+                    // it at the new list.
                     _comboBoxElement.ItemsSource = _localIds;
 
                     var binding = new Binding("Value")
@@ -125,14 +125,16 @@ namespace NORBETRA.Configurator.AssignableSensors.CustomControl
 
             if (targetAssignableSensorControl == null) return;
 
-            // Value defaults to "", so both the old and the new value convert to strings without a
-            // null check here.
-            targetAssignableSensorControl.UpdateValue(e.NewValue.ToString(), e.OldValue.ToString());
+            // A null value, as from a binding whose source is null, counts as "".
+            targetAssignableSensorControl.UpdateValue(e.NewValue?.ToString() ?? "", e.OldValue?.ToString() ?? "");
         }
 
         private void UpdateItemsSource(ObservableCollection<AssignableSensor> newCollection)
         {
+            _localIds.CollectionChanged -= LocalIds_CollectionChanged;
             _localIds = newCollection;
+
+            if (ComboBoxElement != null) ComboBoxElement.ItemsSource = _localIds;
 
             // Detaching before attaching keeps the handler from being registered twice when the
             // same collection is assigned again.
@@ -142,6 +144,9 @@ namespace NORBETRA.Configurator.AssignableSensors.CustomControl
 
         private void LocalIds_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            // Before the template is applied there is no combo box to select in yet.
+            if (ComboBoxElement == null) return;
+
             if (e.Action == NotifyCollectionChangedAction.Add)
             {
                 foreach (var newItem in e.NewItems)

@@ -111,16 +111,15 @@ namespace NORBETRA.Configurator.DeviceInternalStatuses.ResponseMappers
                 currentDevice = null;
             }
 
+            // The clone is taken before the relabelling, so that it and setting values below leave
+            // the shared defaults untouched.
+            Dictionary<uint, InternalStatus> respondedStatuses = InternalStatuses.ToDictionary(pair => pair.Key, pair => pair.Value.Clone());
+
             if ((currentDevice != null) && (currentDevice.DeviceFeatures.GetFamily() == DeviceFamily.TAT))
             {
-                // This overwrites the shared static entry and is never reverted, so once a TAT
-                // device has been seen, later calls for other families also show the modem label.
-                InternalStatuses[tatModemFirmwareVersion] = new InternalStatus("status.modem_firmware_version", InternalStatusGroup.DeviceInfo);
+                // Only this reply's entry is relabelled, so other families keep the firmware label.
+                respondedStatuses[tatModemFirmwareVersion] = new InternalStatus("status.modem_firmware_version", InternalStatusGroup.DeviceInfo);
             }
-
-            // The clone is taken after the relabelling so that this reply's entries include it,
-            // and so that setting values below leaves the shared defaults untouched.
-            Dictionary<uint, InternalStatus> respondedStatuses = InternalStatuses.ToDictionary(pair => pair.Key, pair => pair.Value.Clone());
 
             foreach (ResponseValue value in response)
             {

@@ -34,6 +34,7 @@ namespace NORBETRA.Configurator.Tooltip.CustomControl
                 new PropertyMetadata(null));
 
         private HelpObject _helpObject;
+        private Window _keyUpWindow;
 
         public ToolTipControl()
         {
@@ -78,6 +79,7 @@ namespace NORBETRA.Configurator.Tooltip.CustomControl
             if (windows != null)
             {
                 Keyboard.AddKeyUpHandler(windows, OnKeyUp);
+                _keyUpWindow = windows;
             }
         }
 
@@ -88,10 +90,10 @@ namespace NORBETRA.Configurator.Tooltip.CustomControl
 
         private void ToolTipControl_Closed(object sender, RoutedEventArgs e)
         {
-            // The handler is removed from whichever window is active at close time. If the active
-            // window changed while the tooltip was open, the handler added on open stays attached.
-            var windows = System.Windows.Application.Current.Windows.OfType<Window>()
-                .SingleOrDefault(x => x.IsActive);
+            // The handler is removed from the window it was added to on open, even if another
+            // window is active now.
+            var windows = _keyUpWindow;
+            _keyUpWindow = null;
             if (windows != null)
             {
                 Keyboard.RemoveKeyUpHandler(windows, OnKeyUp);
@@ -104,8 +106,8 @@ namespace NORBETRA.Configurator.Tooltip.CustomControl
             {
                 return;
             }
-            // _helpObject holds the value from the last UpdateControls call that reached its end.
-            // A tooltip that collapsed early keeps the earlier value.
+            // _helpObject holds the help of the last UpdateControls call; a tooltip that collapsed
+            // has none.
             if (_helpObject != null)
             {
                 Messenger.Instance.Send(new ToolTipEventArgs(_helpObject));
@@ -114,6 +116,7 @@ namespace NORBETRA.Configurator.Tooltip.CustomControl
 
         private void UpdateControls(ToolTipObject toolTipObject, bool shouldHideControlId)
         {
+            _helpObject = null;
             if (toolTipObject == null)
             {
                 MainBorderElement.Visibility = Visibility.Collapsed;

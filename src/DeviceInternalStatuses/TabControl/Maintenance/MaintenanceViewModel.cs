@@ -160,36 +160,43 @@ namespace NORBETRA.Configurator.DeviceInternalStatuses.TabControl.Maintenance
             _connectedDeviceStatusViewModel.ScanRunning = false;
             Messenger.Instance.Send(CommandExecutionNotificationEventArgs.LogCapture(CaptureLogCommand));
             Countdown(logCaptureTime, cancellationToken);
-            // The capture is awaited while Countdown, started just above, updates the remaining
-            // time in parallel.
-            var result = await _commandExecutor.CaptureLog(logCaptureTime, cancellationToken);
-            if (result.IsSuccess)
+            try
             {
-                // Log text and configuration go into the temporary folder first, because the whole
-                // folder is zipped and then deleted.
-                var fileWriter = new TextFileWriter(exporter.LogPath);
-                fileWriter.Write(result.Value.ToString());
-                fileWriter.Save();
-                var config = _configurationProvider.Provide();
-                await _commandExecutor.OnStoreConfigurationToFileAsyncCommand(config, exporter.CfgPath, cancellationToken);
-                var fileStore = FileStore.Instance;
-                fileStore.CompressFolder(exporter.ZipPath, null, exporter.OutputDirectory);
-                Directory.Delete(exporter.OutputDirectory, true);
-                Messenger.Instance.Send(new HideNotificationEventArgs());
-                Model.ShowLogOpen = true;
-            } else
-            {
-                Messenger.Instance.Send(MessageNotificationEventArgs.Failure(result.Error));
-                Model.ShowLogOpen = false;
+                // The capture is awaited while Countdown, started just above, updates the remaining
+                // time in parallel.
+                var result = await _commandExecutor.CaptureLog(logCaptureTime, cancellationToken);
+                if (result.IsSuccess)
+                {
+                    // Log text and configuration go into the temporary folder first, because the whole
+                    // folder is zipped and then deleted.
+                    var fileWriter = new TextFileWriter(exporter.LogPath);
+                    fileWriter.Write(result.Value.ToString());
+                    fileWriter.Save();
+                    var config = _configurationProvider.Provide();
+                    await _commandExecutor.OnStoreConfigurationToFileAsyncCommand(config, exporter.CfgPath, cancellationToken);
+                    var fileStore = FileStore.Instance;
+                    fileStore.CompressFolder(exporter.ZipPath, null, exporter.OutputDirectory);
+                    Directory.Delete(exporter.OutputDirectory, true);
+                    Messenger.Instance.Send(new HideNotificationEventArgs());
+                    Model.ShowLogOpen = true;
+                } else
+                {
+                    Messenger.Instance.Send(MessageNotificationEventArgs.Failure(result.Error));
+                    Model.ShowLogOpen = false;
+                }
             }
-            _captureLogCompleted = true;
-            // If ScanRunning is true again, something else has already restarted the scan. The
-            // fresh token is never cancelled here, so the restarted scan is not tied to this
-            // command's token.
-            if (!_connectedDeviceStatusViewModel.ScanRunning)
+            finally
             {
-                //Continue scanning if finished faster
-                _connectedDeviceStatusViewModel.InfiniteScan(new CancellationTokenSource().Token);
+                // Also after a cancel or a thrown error, so the countdown ends and the scan resumes.
+                _captureLogCompleted = true;
+                // If ScanRunning is true again, something else has already restarted the scan. The
+                // fresh token is never cancelled here, so the restarted scan is not tied to this
+                // command's token.
+                if (!_connectedDeviceStatusViewModel.ScanRunning)
+                {
+                    //Continue scanning if finished faster
+                    _connectedDeviceStatusViewModel.InfiniteScan(new CancellationTokenSource().Token);
+                }
             }
         }
 
@@ -370,17 +377,19 @@ namespace NORBETRA.Configurator.DeviceInternalStatuses.TabControl.Maintenance
         private async Task OnToggleDoutState(int id, CancellationToken cancellationToken)
         {
             // An unknown id leaves dout null, which matches no case, so nothing is sent. The local
-            // state flips before the device command is awaited.
+            // state flips before the device command is awaited, and back when the device refuses.
             var dout = Model.Douts.FirstOrDefault(x => x.Id == id);
             switch (dout?.State)
             {
                 case DoutState.ON:
                     dout.State = DoutState.OFF;
-                    await _commandExecutor.ToggleOffDout(id, cancellationToken);
+                    await _commandExecutor.ToggleOffDout(id, cancellationToken)
+                        .OnFailure(result => { dout.State = DoutState.ON; Messenger.Instance.Send(MessageNotificationEventArgs.Failure(result.Error)); });
                     break;
                 case DoutState.OFF:
                     dout.State = DoutState.ON;
-                    await _commandExecutor.ToggleOnDout(id, cancellationToken);
+                    await _commandExecutor.ToggleOnDout(id, cancellationToken)
+                        .OnFailure(result => { dout.State = DoutState.OFF; Messenger.Instance.Send(MessageNotificationEventArgs.Failure(result.Error)); });
                     break;
             }
         }

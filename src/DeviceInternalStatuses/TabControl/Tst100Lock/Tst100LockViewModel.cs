@@ -67,19 +67,24 @@ namespace NORBETRA.Configurator.DeviceInternalStatuses.TabControl.Tst100Lock
             var tstLock = Locks.First(x => x.Number == lockNumber);
             tstLock.TstCurrentAction = TstCurrentAction.Connecting;
 
-            // The lock itself is passed with the command, so lock-specific data travels with it.
-            var result = await _commandExecutor.ExecuteLockCommand(tstLock, AdvancedCommand.CommandId.Lock1Connect, cancellationToken);
-            // Connected mirrors the last connect attempt, so a failure also marks the lock
-            // disconnected.
-            tstLock.Connected = result.IsSuccess;
+            try
+            {
+                // The lock itself is passed with the command, so lock-specific data travels with it.
+                var result = await _commandExecutor.ExecuteLockCommand(tstLock, AdvancedCommand.CommandId.Lock1Connect, cancellationToken);
+                // Connected mirrors the last connect attempt, so a failure also marks the lock
+                // disconnected.
+                tstLock.Connected = result.IsSuccess;
 
-            Messenger.Instance.Send(result.IsFailure
-                ? MessageNotificationEventArgs.Failure(result.Error)
-                : MessageNotificationEventArgs.Success($"Successfully connected to lock no {tstLock.HumanReadableNumber}."));
-
-            // Not in a finally block, so a thrown exception or cancellation leaves the action
-            // state set.
-            tstLock.TstCurrentAction = TstCurrentAction.None;
+                Messenger.Instance.Send(result.IsFailure
+                    ? MessageNotificationEventArgs.Failure(result.Error)
+                    : MessageNotificationEventArgs.Success($"Successfully connected to lock no {tstLock.HumanReadableNumber}."));
+            }
+            finally
+            {
+                // In a finally block, so a thrown exception or cancellation also clears the action
+                // state.
+                tstLock.TstCurrentAction = TstCurrentAction.None;
+            }
         }
 
         private async Task OnUpdateStatus(int lockNumber, CancellationToken cancellationToken)
@@ -87,14 +92,19 @@ namespace NORBETRA.Configurator.DeviceInternalStatuses.TabControl.Tst100Lock
             var tstLock = Locks.First(x => x.Number == lockNumber);
             tstLock.TstCurrentAction = TstCurrentAction.Updating;
 
-            var result = await _commandExecutor.ExecuteLockCommand(tstLock, AdvancedCommand.CommandId.Lock1GetStatus, cancellationToken);
-            if (result.IsFailure)
+            try
             {
-                Messenger.Instance.Send(MessageNotificationEventArgs.Failure(
-                    $"{LanguageDictionary.Current.Translate("notification.update_status_fail", null, "Failed to update status")}: {result.Error}"));
+                var result = await _commandExecutor.ExecuteLockCommand(tstLock, AdvancedCommand.CommandId.Lock1GetStatus, cancellationToken);
+                if (result.IsFailure)
+                {
+                    Messenger.Instance.Send(MessageNotificationEventArgs.Failure(
+                        $"{LanguageDictionary.Current.Translate("notification.update_status_fail", null, "Failed to update status")}: {result.Error}"));
+                }
             }
-
-            tstLock.TstCurrentAction = TstCurrentAction.None;
+            finally
+            {
+                tstLock.TstCurrentAction = TstCurrentAction.None;
+            }
         }
 
         private async Task OnUnlock(int lockNumber, CancellationToken cancellationToken)
@@ -102,15 +112,20 @@ namespace NORBETRA.Configurator.DeviceInternalStatuses.TabControl.Tst100Lock
             var tstLock = Locks.First(x => x.Number == lockNumber);
             tstLock.TstCurrentAction = TstCurrentAction.Unlocking;
 
-            var result = await _commandExecutor.ExecuteLockCommand(tstLock, AdvancedCommand.CommandId.Lock1Unlock, cancellationToken);
-            // Unlocked reflects only the last unlock attempt's success.
-            tstLock.Unlocked = result.IsSuccess;
-            if (result.IsFailure)
+            try
             {
-                Messenger.Instance.Send(MessageNotificationEventArgs.Failure(result.Error));
+                var result = await _commandExecutor.ExecuteLockCommand(tstLock, AdvancedCommand.CommandId.Lock1Unlock, cancellationToken);
+                // Unlocked reflects only the last unlock attempt's success.
+                tstLock.Unlocked = result.IsSuccess;
+                if (result.IsFailure)
+                {
+                    Messenger.Instance.Send(MessageNotificationEventArgs.Failure(result.Error));
+                }
             }
-
-            tstLock.TstCurrentAction = TstCurrentAction.None;
+            finally
+            {
+                tstLock.TstCurrentAction = TstCurrentAction.None;
+            }
         }
 
         private void OnPasswordChange(int lockNumber)
