@@ -9,15 +9,15 @@ namespace NORBETRA.Configurator.LoadSettings
     /// </summary>
     public class SettingsHelper
     {
-        private static string GetLoadConfigurationSettingName(string v, string hv, int specId)
+        private static string GetLoadConfigurationSettingName(string version, string hardwareVersion, int specId)
         {
             // Key shape, e.g. "1.0-A-5-ReloadType" for version 1.0, hardware A, spec 5.
-            return string.Format("{0}-{1}-{2}-ReloadType", v, hv, specId);
+            return string.Format("{0}-{1}-{2}-ReloadType", version, hardwareVersion, specId);
         }
 
-        private static string GetLoadConfigurationFilePathSettingName(string v, string hv, int specId)
+        private static string GetLoadConfigurationFilePathSettingName(string version, string hardwareVersion, int specId)
         {
-            return string.Format("{0}-{1}-{2}-ReloadFilePath", v, hv, specId);
+            return string.Format("{0}-{1}-{2}-ReloadFilePath", version, hardwareVersion, specId);
         }
 
         /// <summary>
@@ -26,27 +26,27 @@ namespace NORBETRA.Configurator.LoadSettings
         /// </summary>
         public static void InitializeLoadSettings(string version, string hardwareVersion, int specId)
         {
-            SettingsProperty property = new SettingsProperty(GetLoadConfigurationSettingName(version, hardwareVersion, specId))
+            SettingsProperty loadTypeProperty = new SettingsProperty(GetLoadConfigurationSettingName(version, hardwareVersion, specId))
             {
-                DefaultValue = 2,
+                DefaultValue = (int)LoadType.LoadFromDevice,
                 IsReadOnly = false,
                 PropertyType = typeof(int),
                 Provider = Properties.Settings.Default.Providers["LocalFileSettingsProvider"]
             };
-            property.Attributes.Add(typeof(UserScopedSettingAttribute), new UserScopedSettingAttribute());
+            loadTypeProperty.Attributes.Add(typeof(UserScopedSettingAttribute), new UserScopedSettingAttribute());
             // Adding a property whose name is already registered throws, so call this once per
             // triple.
-            Properties.Settings.Default.Properties.Add(property);
+            Properties.Settings.Default.Properties.Add(loadTypeProperty);
 
-            SettingsProperty property2 = new SettingsProperty(GetLoadConfigurationFilePathSettingName(version, hardwareVersion, specId))
+            SettingsProperty loadFilePathProperty = new SettingsProperty(GetLoadConfigurationFilePathSettingName(version, hardwareVersion, specId))
             {
                 DefaultValue = string.Empty,
                 IsReadOnly = false,
                 PropertyType = typeof(string),
                 Provider = Properties.Settings.Default.Providers["LocalFileSettingsProvider"]
             };
-            property2.Attributes.Add(typeof(UserScopedSettingAttribute), new UserScopedSettingAttribute());
-            Properties.Settings.Default.Properties.Add(property2);
+            loadFilePathProperty.Attributes.Add(typeof(UserScopedSettingAttribute), new UserScopedSettingAttribute());
+            Properties.Settings.Default.Properties.Add(loadFilePathProperty);
 
             // Reload picks up values previously saved under the newly added keys.
             Properties.Settings.Default.Reload();
