@@ -38,7 +38,7 @@ namespace NORBETRA.Configurator.Notification
         private int _dumpCaptureChunkPercentage;
         private int _certificateUploadingCurrentFile;
         private int _certificateUploadingTotalFiles;
-        private int _certificatesUploadingCurrentFilePercentage;
+        private int _certificateUploadingCurrentFilePercentage;
         private int _certificateUploadingCurrentChunk;
         private int _certificateUploadingTotalChunks;
         private int _certificateUploadingCurrentChunkPercentage;
@@ -236,14 +236,11 @@ namespace NORBETRA.Configurator.Notification
             set => SetProperty(ref _certificateUploadingTotalFiles, value);
         }      
         
-        /// <summary>
-        /// Backed by a field whose name differs slightly from the property name.
-        /// </summary>
         public int CertificateUploadingCurrentFilePercentage
         {
-            get => _certificatesUploadingCurrentFilePercentage;
+            get => _certificateUploadingCurrentFilePercentage;
 
-            set => SetProperty(ref _certificatesUploadingCurrentFilePercentage, value);
+            set => SetProperty(ref _certificateUploadingCurrentFilePercentage, value);
         }  
         
         public int CertificateUploadingCurrentChunk
