@@ -36,10 +36,10 @@ namespace NORBETRA.Configurator.ReadRecords
         /// Takes one progress report of the device link: its state, the records read so far and
         /// the error of a failed read.
         /// </summary>
-        public void UpdateStatus(ReadRecordsState state, int value, string error)
+        public void UpdateStatus(ReadRecordsState state, int recordsRead, string error)
         {
             State = state;
-            RecordsRead = value;
+            RecordsRead = recordsRead;
             Error = error;
         }
     }

@@ -905,7 +905,7 @@ namespace NORBETRA.Configurator.Security
             foreach (var file in existingCertificateFiles)
             {
                 string fileType = CertificatesUtils.GetSimplifiedNameFromType(file.Type);
-                string fileName = global::System.IO.Path.GetFileName(file.Path);
+                string fileName = Path.GetFileName(file.Path);
                 newCertFileCollection.Add(new ExistingCertFileInDevice(index, fileType, fileName, file.Path, file.Type));
                 index += 1;
             }
