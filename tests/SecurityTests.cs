@@ -323,7 +323,7 @@ namespace NORBETRA.Configurator.Tests
 
             page.IccidActivationCode = "654321";
             await page.BindIccidAsyncCommand.ExecuteAsync(null);
-            Assert.Contains(_messages, m => m.Message == LocalizableStrings.Messages_Failed_To_Bind_Device_With_Iccd());
+            Assert.Contains(_messages, m => m.Message == LocalizableStrings.Messages_Failed_To_Bind_Device_With_Iccid());
             Assert.Null(page.IccidActivationCode);
             Assert.False(page.IsIccidActivationCodeValid);
 

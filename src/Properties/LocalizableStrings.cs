@@ -14,9 +14,9 @@ namespace NORBETRA.Configurator.Properties
 
         public static string Messages_Feature_Not_Supported_By_Device() => Translate("messages.feature_not_supported_by_device", "This feature is not supported by the device");
 
-        public static string Messages_Failed_To_Bind_Device_With_Iccd() => Translate("messages.failed_to_bind_device_with_iccid", "Failed to bind the device with the SIM card ICCID");
+        public static string Messages_Failed_To_Bind_Device_With_Iccid() => Translate("messages.failed_to_bind_device_with_iccid", "Failed to bind the device with the SIM card ICCID");
 
-        public static string Messages_Failed_To_Bind_Unablind_Device_With_Iccd() => Translate("messages.failed_to_unbind_device_with_iccid", "Failed to unbind the device from the SIM card ICCID");
+        public static string Messages_Failed_To_Unbind_Device_With_Iccid() => Translate("messages.failed_to_unbind_device_with_iccid", "Failed to unbind the device from the SIM card ICCID");
 
         public static string Label_Internal_error() => Translate("label.internal_error", "Internal error");
 

@@ -194,7 +194,7 @@ namespace NORBETRA.Configurator.Security
                         return;
                     }
 
-                    Messenger.Instance.Send(MessageNotificationEventArgs.Failure(LocalizableStrings.Messages_Failed_To_Bind_Device_With_Iccd()));
+                    Messenger.Instance.Send(MessageNotificationEventArgs.Failure(LocalizableStrings.Messages_Failed_To_Bind_Device_With_Iccid()));
                     return;
                 }
                 Messenger.Instance.Send(MessageNotificationEventArgs.Failure(parsedValue.Error));
@@ -226,7 +226,7 @@ namespace NORBETRA.Configurator.Security
                         return;
                     }
 
-                    Messenger.Instance.Send(MessageNotificationEventArgs.Failure(LocalizableStrings.Messages_Failed_To_Bind_Unablind_Device_With_Iccd()));
+                    Messenger.Instance.Send(MessageNotificationEventArgs.Failure(LocalizableStrings.Messages_Failed_To_Unbind_Device_With_Iccid()));
                     return;
                 }
                 Messenger.Instance.Send(MessageNotificationEventArgs.Failure(parsedValue.Error));
