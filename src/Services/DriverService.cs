@@ -22,7 +22,7 @@ namespace NORBETRA.Configurator.Services
         private static readonly ILog Log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         // path to driver versions
-        private static readonly string VersionCheckFile = Path.Combine(
+        private static readonly string VersionCheckDirectory = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
             Assembly.GetCallingAssembly()
                 .GetCustomAttributes(typeof(BuildInformation), false)
@@ -52,12 +52,12 @@ namespace NORBETRA.Configurator.Services
             try
             {
                 // write bytes to file
-                if (!Directory.Exists(VersionCheckFile))
+                if (!Directory.Exists(VersionCheckDirectory))
                 {
-                    Directory.CreateDirectory(VersionCheckFile);
+                    Directory.CreateDirectory(VersionCheckDirectory);
                 }
 
-                var filepath = Path.Combine(VersionCheckFile, VersionFileName);
+                var filepath = Path.Combine(VersionCheckDirectory, VersionFileName);
                 // A version string contains only digits and dots, so the result is the same in
                 // every ANSI code page.
                 byte[] fileBytes = Encoding.Default.GetBytes(Assembly.GetExecutingAssembly().GetName().Version.ToString());
@@ -116,10 +116,10 @@ namespace NORBETRA.Configurator.Services
                 var version = new Version();
 
                 // read all bytes from file and create string
-                if (!Directory.Exists(VersionCheckFile))
+                if (!Directory.Exists(VersionCheckDirectory))
                     return version;
 
-                var path = Path.Combine(VersionCheckFile, VersionFileName);
+                var path = Path.Combine(VersionCheckDirectory, VersionFileName);
 
                 if (!File.Exists(path))
                     return version;

@@ -47,9 +47,9 @@ namespace NORBETRA.Configurator.Startup.Commands
             command.Run(new string[0]);
         }
 
-        private static ConsoleCommand GetMatchingCommand(IEnumerable<ConsoleCommand> command, string name)
+        private static ConsoleCommand GetMatchingCommand(IEnumerable<ConsoleCommand> commands, string name)
         {
-            return command.FirstOrDefault(c => CommandMatchesArgument(c,
+            return commands.FirstOrDefault(c => CommandMatchesArgument(c,
                 name));
         }
         
