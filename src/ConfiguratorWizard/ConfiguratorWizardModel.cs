@@ -260,9 +260,9 @@ namespace NORBETRA.Configurator.ConfiguratorWizard
             string[] criteria = ConfigurationsFilter.Split(' ').Where(x => !string.IsNullOrEmpty(x)).ToArray();
             string[] title = configuration.Title.Split(' ').Where(x => !string.IsNullOrEmpty(x)).ToArray();
 
-            foreach (var criteriaOnly in criteria)
+            foreach (var criterion in criteria)
             {
-                if (configuration.SoftwareVersion.StartsWith(criteriaOnly,
+                if (configuration.SoftwareVersion.StartsWith(criterion,
                     StringComparison.InvariantCultureIgnoreCase))
                 {
                     score++;
@@ -271,14 +271,14 @@ namespace NORBETRA.Configurator.ConfiguratorWizard
 
                 if (configuration.Key?.Name != null)
                 {
-                    if (configuration.Key.Name.StartsWith(criteriaOnly))
+                    if (configuration.Key.Name.StartsWith(criterion))
                     {
                         score++;
                         continue;
                     }
                 }
 
-                if (title.Any(x => x.StartsWith(criteriaOnly,
+                if (title.Any(x => x.StartsWith(criterion,
                     StringComparison.InvariantCultureIgnoreCase)))
                 {
                     score++;

@@ -296,7 +296,7 @@ namespace NORBETRA.Configurator.ConfiguratorWizard
                         return;
                     }
 
-                    var cts = default(CancellationToken);
+                    var cancellationToken = default(CancellationToken);
 
                     _firmwareUpdating = false;
                     // Set before ConnectByPort so that TryLockPort skips taking the port lock
@@ -307,10 +307,10 @@ namespace NORBETRA.Configurator.ConfiguratorWizard
                     // the reconnect is tried.
                     if (_currentDevice.WorksFromBatteryOnly)
                     {
-                        await Task.Delay(5000, cts);
+                        await Task.Delay(5000, cancellationToken);
                     }
 
-                    await ConnectByPort(_currentDevice.Port, cts);
+                    await ConnectByPort(_currentDevice.Port, cancellationToken);
                     break;
             }
         }
@@ -510,11 +510,11 @@ namespace NORBETRA.Configurator.ConfiguratorWizard
             {
                 // A version is marked connected when its software version, FM type and Key all
                 // match an attached device.
-                ExistingConfigurationVersion x = offlineConfigurations.FirstOrDefault(x => x.SoftwareVersion == connectedDevice.SupportedVersion && x.FmType == connectedDevice.FmType && x.Key == connectedDevice.Key);
+                ExistingConfigurationVersion connectedVersion = offlineConfigurations.FirstOrDefault(x => x.SoftwareVersion == connectedDevice.SupportedVersion && x.FmType == connectedDevice.FmType && x.Key == connectedDevice.Key);
 
-                if(x != null)
+                if(connectedVersion != null)
                 {
-                    x.IsConnected = true;
+                    connectedVersion.IsConnected = true;
                 }
             }
 
