@@ -398,18 +398,18 @@ namespace NORBETRA.Configurator
                 {
                     foreach (IoDependencyItem ioDependencyItem in geofence.IoDependencyControl.Items)
                     {
-                        foreach (SelectableDynamicPropertyBase<int> collection in ioDependencyItem.IoProperty.Collection)
+                        foreach (SelectableDynamicPropertyBase<int> ioEntry in ioDependencyItem.IoProperty.Collection)
                         {
                             // Entries are matched by comparing the integer value as text with the
                             // IO item's PropertyId; priorities that are not byte properties are
                             // skipped.
-                            if (collection.Value.ToString() != ioTrackItem.Name.PropertyId || !(ioTrackItem.Priority.Property is ByteDynamicProperty byteProperty)) continue;
+                            if (ioEntry.Value.ToString() != ioTrackItem.Name.PropertyId || !(ioTrackItem.Priority.Property is ByteDynamicProperty byteProperty)) continue;
                             
-                            bool isWarning = byteProperty.Value == 0 && collection.Value != 0;
+                            bool isWarning = byteProperty.Value == 0 && ioEntry.Value != 0;
 
                             // IsWarning is written only when it actually changes.
-                            if (isWarning != collection.IsWarning)
-                                collection.IsWarning = isWarning;
+                            if (isWarning != ioEntry.IsWarning)
+                                ioEntry.IsWarning = isWarning;
                         }
                     }
                 }

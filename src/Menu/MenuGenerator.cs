@@ -99,8 +99,8 @@ namespace NORBETRA.Configurator.Menu
                     var iButtonLogScenario = DependencyFactory.Container.Resolve<IbuttonLogScenarioViewModel>(
                         new ParameterOverride("commandExecutor", ResourceLocator.Find<CommandExecutor>("CommandExecutor")),
                         new ParameterOverride("currentDevice", ResourceLocator.Find<CurrentDevice>("CurrentDevice")));
-                    var result1 = iButtonLogScenario.CreateControls(scenarioInfo);
-                    if (result1.IsSuccess)
+                    var scenarioResult = iButtonLogScenario.CreateControls(scenarioInfo);
+                    if (scenarioResult.IsSuccess)
                     {
                         var iButtonLogScenarioMenuItem = new MenuItem(scenarioInfo.Name, iButtonLogScenario, Visibility.Visible, DependOn.Configuration);
                         _visibilityDependence.OnMenuItem(scenarioInfo, iButtonLogScenarioMenuItem);
@@ -114,8 +114,8 @@ namespace NORBETRA.Configurator.Menu
                 if (geofencingInfo != null)
                 {
                     var geofencing = new GeofencingViewModel();
-                    var result1 = geofencing.CreateControls(geofencingInfo);
-                    if (result1.IsSuccess)
+                    var geofencingResult = geofencing.CreateControls(geofencingInfo);
+                    if (geofencingResult.IsSuccess)
                     {
                         var geofencingMenuItem = new MenuItem(geofencingInfo.Name, geofencing, Visibility.Visible, DependOn.Configuration);
                         _visibilityDependence.OnMenuItem(geofencingInfo, geofencingMenuItem);
@@ -127,8 +127,8 @@ namespace NORBETRA.Configurator.Menu
                 if (bluetoothInfo != null)
                 {
                     var bluetooth = new BluetoothViewModel();
-                    var result1 = bluetooth.CreateControls(bluetoothInfo);
-                    if (result1.IsSuccess)
+                    var bluetoothResult = bluetooth.CreateControls(bluetoothInfo);
+                    if (bluetoothResult.IsSuccess)
                     {
                         var bluetoothMenuItem = new MenuItem(bluetoothInfo.Name, bluetooth, Visibility.Visible, DependOn.Configuration);
                         _visibilityDependence.OnMenuItem(bluetoothInfo, bluetoothMenuItem);
@@ -140,8 +140,8 @@ namespace NORBETRA.Configurator.Menu
                 if (bluetooth40Info != null)
                 {
                     var bluetooth40 = new Bluetooth40ViewModel();
-                    var result1 = bluetooth40.CreateControls(bluetooth40Info);
-                    if (result1.IsSuccess)
+                    var bluetooth40Result = bluetooth40.CreateControls(bluetooth40Info);
+                    if (bluetooth40Result.IsSuccess)
                     {
                         // Offline always shows the page; online shows it only if firmware/hardware
                         // reports the feature.
@@ -156,8 +156,8 @@ namespace NORBETRA.Configurator.Menu
                 if (ioInfo != null)
                 {
                     var io = new IoViewModel();
-                    var result1 = io.CreateControls(ioInfo);
-                    if (result1.IsSuccess)
+                    var ioResult = io.CreateControls(ioInfo);
+                    if (ioResult.IsSuccess)
                     {
                         var ioMenuItem = new MenuItem(ioInfo.Name, io, ioInfo.Visible ? Visibility.Visible : Visibility.Hidden, DependOn.Configuration);
                         _visibilityDependence.OnMenuItem(ioInfo, ioMenuItem);
@@ -169,8 +169,8 @@ namespace NORBETRA.Configurator.Menu
                 if (dallasInfo != null)
                 {
                     var dallas = new DallasViewModel();
-                    var result1 = dallas.CreateControls(dallasInfo);
-                    if (result1.IsSuccess)
+                    var dallasResult = dallas.CreateControls(dallasInfo);
+                    if (dallasResult.IsSuccess)
                     {
                         var dallasMenuItem = new MenuItem(dallasInfo.Name, dallas, Visibility.Visible, DependOn.Configuration);
                         _visibilityDependence.OnMenuItem(dallasInfo, dallasMenuItem);
@@ -182,8 +182,8 @@ namespace NORBETRA.Configurator.Menu
                 if (rs != null)
                 {
                     var rs232Rs485 = new Rs232Rs485ViewModel();
-                    var result1 = rs232Rs485.CreateControls(rs);
-                    if (result1.IsSuccess)
+                    var rs232Rs485Result = rs232Rs485.CreateControls(rs);
+                    if (rs232Rs485Result.IsSuccess)
                     {
                         var rs232Rs485MenuItem = new MenuItem(rs.Name, rs232Rs485, Visibility.Visible, DependOn.Configuration);
                         _visibilityDependence.OnMenuItem(rs, rs232Rs485MenuItem);
