@@ -44,23 +44,23 @@ namespace NORBETRA.Configurator.Converters
             // HexNumber rejects "0x" prefixes and signs; non-hex text or more digits than the type
             // holds makes Parse throw.
             if (targetType == typeof(long))
-                return long.Parse((string)value, NumberStyles.HexNumber);
+                return long.Parse(s, NumberStyles.HexNumber);
             if (targetType == typeof(ulong))
-                return ulong.Parse((string)value, NumberStyles.HexNumber);
+                return ulong.Parse(s, NumberStyles.HexNumber);
             // Signed parsing reads full-width text as two's complement, so "FFFFFFFF" returns -1,
             // matching what Convert writes.
             if (targetType == typeof(int))
-                return int.Parse((string)value, NumberStyles.HexNumber);
+                return int.Parse(s, NumberStyles.HexNumber);
             if (targetType == typeof(uint))
-                return uint.Parse((string)value, NumberStyles.HexNumber);
+                return uint.Parse(s, NumberStyles.HexNumber);
             if (targetType == typeof(short))
-                return short.Parse((string)value, NumberStyles.HexNumber);
+                return short.Parse(s, NumberStyles.HexNumber);
             if (targetType == typeof(ushort))
-                return ushort.Parse((string)value, NumberStyles.HexNumber);
+                return ushort.Parse(s, NumberStyles.HexNumber);
             if (targetType == typeof(byte))
-                return byte.Parse((string)value, NumberStyles.HexNumber);
+                return byte.Parse(s, NumberStyles.HexNumber);
             if (targetType == typeof(sbyte))
-                return sbyte.Parse((string)value, NumberStyles.HexNumber);
+                return sbyte.Parse(s, NumberStyles.HexNumber);
 
             return DependencyProperty.UnsetValue;
         }

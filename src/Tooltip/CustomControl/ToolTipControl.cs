@@ -74,12 +74,12 @@ namespace NORBETRA.Configurator.Tooltip.CustomControl
 
             // SingleOrDefault throws if more than one window reports IsActive. When no window is
             // active, no F1 handler is added.
-            var windows = System.Windows.Application.Current.Windows.OfType<Window>()
+            var activeWindow = System.Windows.Application.Current.Windows.OfType<Window>()
                 .SingleOrDefault(x => x.IsActive);
-            if (windows != null)
+            if (activeWindow != null)
             {
-                Keyboard.AddKeyUpHandler(windows, OnKeyUp);
-                _keyUpWindow = windows;
+                Keyboard.AddKeyUpHandler(activeWindow, OnKeyUp);
+                _keyUpWindow = activeWindow;
             }
         }
 
@@ -92,11 +92,11 @@ namespace NORBETRA.Configurator.Tooltip.CustomControl
         {
             // The handler is removed from the window it was added to on open, even if another
             // window is active now.
-            var windows = _keyUpWindow;
+            var window = _keyUpWindow;
             _keyUpWindow = null;
-            if (windows != null)
+            if (window != null)
             {
-                Keyboard.RemoveKeyUpHandler(windows, OnKeyUp);
+                Keyboard.RemoveKeyUpHandler(window, OnKeyUp);
             }
         }
 
