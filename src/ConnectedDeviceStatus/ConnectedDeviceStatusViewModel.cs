@@ -24,7 +24,7 @@ namespace NORBETRA.Configurator.ConnectedDeviceStatus
         private readonly CurrentDevice _currentDevice;
         private readonly ICommunication _commandExecutor;
         private bool _extendedStatusData;
-        private int _scan;
+        private int _scanGeneration;
 
         public AsyncCommand DisconnectAsyncCommand { get; private set; }
         /// <summary>
@@ -72,14 +72,14 @@ namespace NORBETRA.Configurator.ConnectedDeviceStatus
 
             // Also clears the flag on the instance held by ViewModelLocator, in case the scan runs
             // there.
-            var main = ResourceLocator.Find<ViewModelLocator>("ViewModelLocator", false);
+            var viewModelLocator = ResourceLocator.Find<ViewModelLocator>("ViewModelLocator", false);
 
-            if (main != null)
+            if (viewModelLocator != null)
             {
-                main.ConnectedDeviceStatusViewModel.ScanRunning = false;
+                viewModelLocator.ConnectedDeviceStatusViewModel.ScanRunning = false;
             }
 
-            DisconectDevice();
+            DisconnectDevice();
         }
 
         private void CancelCallBack()
@@ -88,7 +88,7 @@ namespace NORBETRA.Configurator.ConnectedDeviceStatus
 
         private void NoCallback()
         {
-            DisconectDevice();
+            DisconnectDevice();
         }
 
         /// <summary>
@@ -97,10 +97,10 @@ namespace NORBETRA.Configurator.ConnectedDeviceStatus
         private async void YesCallback(string obj)
         {
             await ResourceLocator.Find<ViewModelLocator>("ViewModelLocator", false).CommandViewModel.OnStoreConfigurationAsyncCommand(CancellationToken.None);
-            DisconectDevice();
+            DisconnectDevice();
         }
 
-        private void DisconectDevice()
+        private void DisconnectDevice()
         {
             _currentDevice.ConfigurationType = ConfigurationType.NotSet;
             _currentDevice.AreParametersLoaded = false;
@@ -112,10 +112,10 @@ namespace NORBETRA.Configurator.ConnectedDeviceStatus
         {
             ScanRunning = true;
             // A later start takes over from this loop, so one loop polls at a time.
-            int scan = ++_scan;
+            int generation = ++_scanGeneration;
             while (!cancellationToken.IsCancellationRequested)
             {
-                if (!ScanRunning || scan != _scan)
+                if (!ScanRunning || generation != _scanGeneration)
                 {
                     break;
                 }
