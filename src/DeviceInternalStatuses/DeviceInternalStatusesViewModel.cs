@@ -168,13 +168,13 @@ namespace NORBETRA.Configurator.DeviceInternalStatuses
         /// </summary>
         private bool CanFormatMicroSd()
         {
-            var microSdCardFreeSpaceDetect = Model.InternalStatuses?[777u];
-            if (microSdCardFreeSpaceDetect?.Value == null) 
+            var microSdCardState = Model.InternalStatuses?[777u];
+            if (microSdCardState?.Value == null) 
             {
                 return false;
             }
-            byte.TryParse(microSdCardFreeSpaceDetect.Value.ToString(), out var microSdCardFreeSpaceDetectValue);
-            return microSdCardFreeSpaceDetectValue != 0;
+            byte.TryParse(microSdCardState.Value.ToString(), out var microSdCardStateValue);
+            return microSdCardStateValue != 0;
         }
 
         /// <summary>

@@ -11,11 +11,11 @@ namespace NORBETRA.Configurator.DeviceInternalStatuses
         public IoStatusesType Validate(Dictionary<uint, InternalStatus> internalStatuses, bool lvCanObdPresenceSupported)
         {
             // These ids must be present in the dictionary, or the indexer throws.
-            var canToSpeedValue = internalStatuses[552u].Value;
-            var canFromVehicleValue = internalStatuses[553u].Value;
+            var canProgramNumberValue = internalStatuses[552u].Value;
+            var canSoftwareVersionValue = internalStatuses[553u].Value;
 
             var obdVinValue = internalStatuses[550u].Value;
-            var obdSpeedValue = internalStatuses[551u].Value;
+            var obdProtocolValue = internalStatuses[551u].Value;
 
             if (lvCanObdPresenceSupported)
             {
@@ -41,14 +41,14 @@ namespace NORBETRA.Configurator.DeviceInternalStatuses
             
             // Without flags, CAN counts when both values are present and non-zero; each is
             // compared by its boxed type.
-            if (!(canToSpeedValue == null || canFromVehicleValue == null || canFromVehicleValue.Equals(0u)
-                  || canToSpeedValue.Equals((ushort) 0)))
+            if (!(canProgramNumberValue == null || canSoftwareVersionValue == null || canSoftwareVersionValue.Equals(0u)
+                  || canProgramNumberValue.Equals((ushort) 0)))
             {
                 return IoStatusesType.Can;
             }
 
-            // OBD requires a non-empty VIN string and a non-zero speed value.
-            if (!(obdVinValue == null || obdSpeedValue == null || obdSpeedValue.Equals((byte) 0)
+            // OBD requires a non-empty VIN string and a non-zero protocol value.
+            if (!(obdVinValue == null || obdProtocolValue == null || obdProtocolValue.Equals((byte) 0)
                   || obdVinValue.Equals(string.Empty)))
             {
                 return IoStatusesType.Obd;
