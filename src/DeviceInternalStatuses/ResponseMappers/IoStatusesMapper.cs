@@ -83,7 +83,7 @@ namespace NORBETRA.Configurator.DeviceInternalStatuses.ResponseMappers
                     {
                         // A null translation falls back to the item name. Values are shown as the
                         // converted value, a space, then the units.
-                        InternalStatus externalStatuses = new InternalStatus(ioItem.IoId.ToString(CultureInfo.InvariantCulture).Translate()?.ToString() ?? ioItem.Name,
+                        InternalStatus externalStatus = new InternalStatus(ioItem.IoId.ToString(CultureInfo.InvariantCulture).Translate()?.ToString() ?? ioItem.Name,
                                                                              $"{((StatusData)val.Value).ConvertedValue} {ioItem.Units}",
                                                                               InternalStatusGroup.IoInfo);
 
@@ -96,17 +96,17 @@ namespace NORBETRA.Configurator.DeviceInternalStatuses.ResponseMappers
 
                             if (group.HasFlag(ExtendedStatusDataGroups.FmsIo))
                             {
-                                mappedIoStatuses.FmsIoStatuses.Add(externalStatuses);
+                                mappedIoStatuses.FmsIoStatuses.Add(externalStatus);
                             }
 
                             if (group.HasFlag(ExtendedStatusDataGroups.TachographIo))
                             {
-                                mappedIoStatuses.TachographIoStatuses.Add(externalStatuses);
+                                mappedIoStatuses.TachographIoStatuses.Add(externalStatus);
                             }
                         }
                         else
                         {
-                            mappedIoStatuses.IoExternalStatuses.Add(externalStatuses);
+                            mappedIoStatuses.IoExternalStatuses.Add(externalStatus);
                         }
                     }
                     else

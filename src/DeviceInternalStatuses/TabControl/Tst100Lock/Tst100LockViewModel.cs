@@ -165,11 +165,11 @@ namespace NORBETRA.Configurator.DeviceInternalStatuses.TabControl.Tst100Lock
                     return;
                 }
 
-                var observableResult = await _commandExecutor.ExecuteLockCommand(tstLock, AdvancedCommand.CommandId.Lock1SetPassword, cancellationToken);
-                if (observableResult.IsFailure)
+                var commandResult = await _commandExecutor.ExecuteLockCommand(tstLock, AdvancedCommand.CommandId.Lock1SetPassword, cancellationToken);
+                if (commandResult.IsFailure)
                 {
                     Messenger.Instance.Send(MessageNotificationEventArgs.Failure(
-                        $"{LanguageDictionary.Current.Translate("notification.update_password_fail", null, "Failed to set new password")}: {observableResult.Error}"));
+                        $"{LanguageDictionary.Current.Translate("notification.update_password_fail", null, "Failed to set new password")}: {commandResult.Error}"));
                     return;
                 }
 
@@ -226,9 +226,7 @@ namespace NORBETRA.Configurator.DeviceInternalStatuses.TabControl.Tst100Lock
                 });
                 startId++;
 
-                var tempI = i;
-
-                locks.Add(new TstLock(tempI, typeData, typeItems, numData, batteryData));
+                locks.Add(new TstLock(i, typeData, typeItems, numData, batteryData));
             }
 
             return locks;
