@@ -95,13 +95,13 @@ namespace NORBETRA.Configurator.Geofencing
             // _configuration.
             _configuration = configuration;
             Model.WikiUrl = configuration.WikiUrl;
-            SetPoligonsCount(configuration);
+            SetPolygonPointsCount(configuration);
 
             // The list stays empty when the configuration has no IO dependency.
-            IEnumerable<IoItem> configKeyValuePairs = new List<IoItem>();
+            IEnumerable<IoItem> ioItems = new List<IoItem>();
             if (configuration.GeozoneCollection.IoDependency != null)
             {
-                configKeyValuePairs = GetIoItemsFromIoConfiguration();
+                ioItems = GetIoItemsFromIoConfiguration();
             }
 
             for (int i = 0; i < configuration.GeozoneCollection.Count; i++)
@@ -124,9 +124,9 @@ namespace NORBETRA.Configurator.Geofencing
                 // SMS parameter ids are shifted by a jump that depends on the zone index. Zone 0
                 // gets 7025 and 8025, zone 5 gets 7071 and 8071, and zone 50 gets 7465 and 8465.
                 // The second jump replaces the first rather than adding to it.
-                int sendSmsToOffset = smsEventsNumberIdOffset + i + additionalOffset;
-                int smsTexteOffset = smsTextOffset + i + additionalOffset;
-                Geozone zone = CreateGeozone(configuration, configKeyValuePairs, sendSmsToOffset, smsTexteOffset, i);
+                int sendSmsToId = smsEventsNumberIdOffset + i + additionalOffset;
+                int smsTextId = smsTextOffset + i + additionalOffset;
+                Geozone zone = CreateGeozone(configuration, ioItems, sendSmsToId, smsTextId, i);
                 Model.Zones.Add(zone);
             }
             if (configuration.OutputControl != null)
@@ -143,7 +143,7 @@ namespace NORBETRA.Configurator.Geofencing
             return Result.Ok();
         }
 
-        private Geozone CreateGeozone(GeofencingConfiguration configuration, IEnumerable<IoItem> ioItems, int sendSmsToOffset, int smsTextOffset, int i)
+        private Geozone CreateGeozone(GeofencingConfiguration configuration, IEnumerable<IoItem> ioItems, int sendSmsToId, int smsTextId, int i)
         {
             // Each zone owns a block of ids starting at StartId + i * Offset. Its fields sit at
             // fixed positions +0 to +15 inside that block. For example, with StartId 20000 and
@@ -312,7 +312,7 @@ namespace NORBETRA.Configurator.Geofencing
                 {
                     configuration.GeozoneCollection.SendSmsTo.Label = "Send SMS to";
                 }
-                zone.SendSmsTo = UI.Core.Factory.Controls.ComboBoxControl.Create(sendSmsToOffset, configuration.GeozoneCollection.SendSmsTo);
+                zone.SendSmsTo = UI.Core.Factory.Controls.ComboBoxControl.Create(sendSmsToId, configuration.GeozoneCollection.SendSmsTo);
             }
 
             if (configuration.GeozoneCollection.SmsText != null)
@@ -322,7 +322,7 @@ namespace NORBETRA.Configurator.Geofencing
                     configuration.GeozoneCollection.SmsText.ParameterType = "String";
                 }
                 // The default SMS text is numbered from 1, so zone 0 gets "Geozone Zone 1".
-                zone.SmsText = UI.Core.Factory.Controls.TextBoxControl.Create(smsTextOffset, configuration.GeozoneCollection.SmsText, string.Format("Geozone Zone {0}", (i + 1)));
+                zone.SmsText = UI.Core.Factory.Controls.TextBoxControl.Create(smsTextId, configuration.GeozoneCollection.SmsText, string.Format("Geozone Zone {0}", (i + 1)));
             }
 
             if (configuration.GeozoneCollection.IoDependency != null)
@@ -364,7 +364,7 @@ namespace NORBETRA.Configurator.Geofencing
             return zone;
         }
 
-        private void SetPoligonsCount(GeofencingConfiguration configuration)
+        private void SetPolygonPointsCount(GeofencingConfiguration configuration)
         {
             if (configuration.GeozoneCollection.Polygon == null)
             {
@@ -401,7 +401,7 @@ namespace NORBETRA.Configurator.Geofencing
 
             foreach (Geozone geozone in Model.Zones)
             {
-                geozone.PropertyChanged += selectedZone_PropertyChanged;
+                geozone.PropertyChanged += Zone_PropertyChanged;
             }
         }
 
@@ -411,7 +411,7 @@ namespace NORBETRA.Configurator.Geofencing
             // second time.
             foreach (Geozone geozone in Model.Zones)
             {
-                geozone.PropertyChanged -= selectedZone_PropertyChanged;
+                geozone.PropertyChanged -= Zone_PropertyChanged;
             }
             Model.MapShapes = null;
         }
@@ -438,7 +438,7 @@ namespace NORBETRA.Configurator.Geofencing
             // The handler is detached while the coordinates are written. Otherwise every
             // UpdateValue would rebuild the map shape from half-updated values. The finally block
             // rebuilds the shape and reattaches the handler even if a handler above throws.
-            geozone.PropertyChanged -= selectedZone_PropertyChanged;
+            geozone.PropertyChanged -= Zone_PropertyChanged;
             try
             {
                 MapShape mapShape = mapGeometry.MapShape;
@@ -459,7 +459,7 @@ namespace NORBETRA.Configurator.Geofencing
             {
                 Model.MapShapes[geozone.Id].MapShape = _shapeConstructor.CreateMapGeometry(geozone);
                 Model.RefreshMapShapes();
-                geozone.PropertyChanged += selectedZone_PropertyChanged;
+                geozone.PropertyChanged += Zone_PropertyChanged;
             }
         }
 
@@ -544,15 +544,15 @@ namespace NORBETRA.Configurator.Geofencing
             // once per zone. The map is refreshed a single time after the loop.
             foreach (Geozone geozone  in  Model.Zones)
             {
-                geozone.PropertyChanged -= selectedZone_PropertyChanged;
+                geozone.PropertyChanged -= Zone_PropertyChanged;
                 geozone.IsSelected = (geozone.Id == mapGeometry.Id);
                 Model.MapShapes[geozone.Id].IsSelected = geozone.IsSelected;
-                geozone.PropertyChanged += selectedZone_PropertyChanged;
+                geozone.PropertyChanged += Zone_PropertyChanged;
             }
             Model.RefreshMapShapes();
         }
 
-        private void selectedZone_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void Zone_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (!(sender is Geozone geozone))
             {
@@ -571,14 +571,14 @@ namespace NORBETRA.Configurator.Geofencing
                 // The handler is detached for the same reason. UpdateGeozone raises property
                 // changes for the coordinates and ShapeType itself, which would re-enter this
                 // branch.
-                geozone.PropertyChanged -= selectedZone_PropertyChanged;
+                geozone.PropertyChanged -= Zone_PropertyChanged;
                 // A ShapeType change first builds a shape of the new type from the current map
                 // item and writes its coordinates back into the zone. Only then is the displayed
                 // shape rebuilt from the zone.
                 MapShape mapShape = _shapeConstructor.CreateMapGeometry(geozone, Model.MapShapes[geozone.Id], Model.PolygonVersion);
                 UpdateGeozone(geozone, mapShape);
                 Model.MapShapes[geozone.Id].MapShape = _shapeConstructor.CreateMapGeometry(geozone);
-                geozone.PropertyChanged += selectedZone_PropertyChanged;
+                geozone.PropertyChanged += Zone_PropertyChanged;
             }
             else
             {
