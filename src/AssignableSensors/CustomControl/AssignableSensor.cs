@@ -1,4 +1,3 @@
-using System.Globalization;
 using Jalterex.WPF.Base;
 
 namespace NORBETRA.Configurator.AssignableSensors.CustomControl
@@ -25,7 +24,7 @@ namespace NORBETRA.Configurator.AssignableSensors.CustomControl
         /// Uses the ID as its display name.
         /// </summary>
         public AssignableSensor(string id, bool isSelectable, bool isVisible)
-            : this(id.ToString(CultureInfo.InvariantCulture), id, isSelectable, isVisible)
+            : this(id, id, isSelectable, isVisible)
         { }
 
         public string Name

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
-using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -167,7 +166,7 @@ namespace NORBETRA.Configurator.AssignableSensors.CustomControl
                     }
                     else
                     {
-                        ComboBoxElement.Text = oldSensorValue.ToString(CultureInfo.InvariantCulture);
+                        ComboBoxElement.Text = oldSensorValue;
                     }
                 }
             }
@@ -179,14 +178,14 @@ namespace NORBETRA.Configurator.AssignableSensors.CustomControl
 
             // The id match is ordinal and case-sensitive, so an id that differs only in letter
             // case does not count as a match.
-            var iocardValue = _localIds.FirstOrDefault(x => x.Id.Equals(newValue.ToString(), StringComparison.Ordinal));
+            var sensor = _localIds.FirstOrDefault(x => x.Id.Equals(newValue, StringComparison.Ordinal));
 
             // "-1" is never treated as a selectable sensor, even when the list contains an item
             // with that id.
-            if (iocardValue != null && !newValue.Equals("-1", StringComparison.Ordinal))
+            if (sensor != null && !newValue.Equals("-1", StringComparison.Ordinal))
             {
-                ComboBoxElement.SelectedValue = iocardValue.Id;
-                UpdateSensorsCollection(oldValue, iocardValue);
+                ComboBoxElement.SelectedValue = sensor.Id;
+                UpdateSensorsCollection(oldValue, sensor);
 
                 return;
             }
@@ -194,7 +193,7 @@ namespace NORBETRA.Configurator.AssignableSensors.CustomControl
             // For an unknown value the selection is cleared while the raw text stays visible, and
             // the previous sensor becomes available again.
             ComboBoxElement.SelectedValue = "";
-            ComboBoxElement.Text = newValue.ToString(CultureInfo.InvariantCulture);
+            ComboBoxElement.Text = newValue;
             ShowUnselectedSensor(oldValue);
         }
 
@@ -203,7 +202,7 @@ namespace NORBETRA.Configurator.AssignableSensors.CustomControl
         {
             // Selecting the sensor that is already selected does nothing unless the update is
             // forced.
-            if (!forceCollectionUpdate && selectedSensor.Id.Equals(previousSensorId.ToString(), StringComparison.Ordinal))
+            if (!forceCollectionUpdate && selectedSensor.Id.Equals(previousSensorId, StringComparison.Ordinal))
                 return;
 
             ShowUnselectedSensor(previousSensorId);
@@ -216,7 +215,7 @@ namespace NORBETRA.Configurator.AssignableSensors.CustomControl
             if (previousSensorId.Equals("0")) return;
 
             // SingleOrDefault throws if two items share the same id.
-            _localIds.SingleOrDefault(x => x.Id.Equals(previousSensorId.ToString(), StringComparison.Ordinal))
+            _localIds.SingleOrDefault(x => x.Id.Equals(previousSensorId, StringComparison.Ordinal))
                 .IfNotNull(x =>
                 {
                     x.IsSelectable = true;
