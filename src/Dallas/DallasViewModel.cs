@@ -28,7 +28,7 @@ namespace NORBETRA.Configurator.Dallas
     {
         private readonly CurrentDevice _currentDevice = ResourceLocator.Find<CurrentDevice>("CurrentDevice", false);
         private readonly CommandExecutor _commandExecutor = ResourceLocator.Find<CommandExecutor>("CommandExecutor", false);
-        private readonly AssignableSensorsCollection _llsItems;
+        private readonly AssignableSensorsCollection _assignableSensors;
         private readonly IConfigurationProvider _configurationProvider = DependencyFactory.Container.Resolve<IConfigurationProvider>();
         private static readonly ILog Log = LogManager.GetLogger(System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType);
         private CancellationTokenSource _cancellationTokenSource;
@@ -37,7 +37,7 @@ namespace NORBETRA.Configurator.Dallas
 
         public DallasViewModel()
         {
-            _llsItems = ResourceLocator.Find<AssignableSensorsCollection>("AssignableSensorsCollection", false);
+            _assignableSensors = ResourceLocator.Find<AssignableSensorsCollection>("AssignableSensorsCollection", false);
             Model = new DallasModel();
         }
 
@@ -151,7 +151,7 @@ namespace NORBETRA.Configurator.Dallas
             // Removals are collected first because the collection cannot change while it is being
             // enumerated.
             List<AssignableSensor> toBeRemoved = new List<AssignableSensor>();
-            foreach (var item in _llsItems.AssignableSensors)
+            foreach (var item in _assignableSensors.AssignableSensors)
             {
                 // Entry "0" is never removed, and neither are non-selectable entries.
                 if (item.Id.Equals("0", StringComparison.Ordinal))
@@ -168,17 +168,17 @@ namespace NORBETRA.Configurator.Dallas
             {
                 // Matching is ordinal. Adding inside the loop means a duplicate ID is added only
                 // once.
-                if (_llsItems.AssignableSensors.FirstOrDefault(x => x.Id == id) == null)
+                if (_assignableSensors.AssignableSensors.FirstOrDefault(x => x.Id == id) == null)
                 {
                     Log.DebugFormat("New lls id arrived: {0}", id);
-                    _llsItems.AssignableSensors.Add(new AssignableSensor(id, true, true));
+                    _assignableSensors.AssignableSensors.Add(new AssignableSensor(id, true, true));
                 }
             }
 
-            foreach (var lls in toBeRemoved)
+            foreach (var sensor in toBeRemoved)
             {
-                Log.DebugFormat("Removing lls id: {0}", lls.Id);
-                _llsItems.AssignableSensors.Remove(lls);
+                Log.DebugFormat("Removing lls id: {0}", sensor.Id);
+                _assignableSensors.AssignableSensors.Remove(sensor);
             }
         }
 
