@@ -77,13 +77,13 @@ namespace NORBETRA.Configurator.DynamicTable.Presets
 				{
 					var value = row.ItemArray[j];
 
-					if (value is ControlBase cb && value.GetType() != typeof(TableLabelControl))
+					if (value is ControlBase control && value.GetType() != typeof(TableLabelControl))
 					{
 						result.Cells.Add(new Cell
 						{
 							Row = i,
 							Column = j,
-							Value = cb.Property.GetValue().ToString()
+							Value = control.Property.GetValue().ToString()
 						});
 					}
 				}
